@@ -1,0 +1,48 @@
+using SYNETOR.Infrastructure.EncriptAndCompress;
+using SYNETOR.Infrastructure.IO;
+using System;
+using System.IO;
+using System.Text;
+
+namespace SYNETOR.CBT.Core.ClientBiz.Utils
+{
+    public static class FileAttrProcessor
+    {
+        public static void Save(string rootDir, string saveFile, bool encryptFlag)
+        {
+            StringBuilder sb = new StringBuilder();
+            DirectoryInfo dirInfo = new System.IO.DirectoryInfo(rootDir);
+            foreach (FileSystemInfo info in dirInfo.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
+            {
+                var str = string.Format("{0}:{1}", info.FullName.Substring(dirInfo.FullName.Length + 1), ((int)info.Attributes).ToString());
+                sb.AppendLine(encryptFlag ? SettingEncryptor.Encrypt(str) : str);
+            }
+            FileUtils.EnsureDirectoryExists(Path.GetDirectoryName(saveFile));
+            File.WriteAllText(saveFile, sb.ToString());
+        }
+
+        public static void Load(string rootDir, string saveFile)
+        {
+            var dencryptFlag = false;
+            var content = File.ReadAllLines(saveFile);
+            if (content.Length == 0)
+                return;
+
+            if (content[0].IndexOf(":") > 0)
+                dencryptFlag = false;
+            else
+                dencryptFlag = true;
+
+            foreach (var line in content)
+            {
+                var str = dencryptFlag ? SettingEncryptor.Decrypt(line) : line;
+                int idx = str.IndexOf(":");
+                string fileName = Path.Combine(rootDir, str.Substring(0, idx));
+                if (File.Exists(fileName) == false && Directory.Exists(fileName) == false)
+                    continue;
+                File.SetAttributes(fileName, (System.IO.FileAttributes)int.Parse(str.Substring(idx + 1)));
+            }
+        }
+
+    }
+}
