@@ -295,7 +295,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             _DKV_Collection.Add("No31", "} ");
             _DKV_Collection.Add("No32", " }");
             _DKV_Collection.Add("No33", "( ");
-            _DKV_Collection.Add("No34", "  )");
+            _DKV_Collection.Add("No34", " )");
             _DKV_Collection.Add("No35", ") ");
             _DKV_Collection.Add("No36", " .");
             _DKV_Collection.Add("No37", ". ");

@@ -280,7 +280,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         {
                             if (!string.IsNullOrWhiteSpace(subCont.Replace("*", "")))
                             {
-                                sbNotes.AppendLine(subCont);
+                                sbNotes.Append(subCont + "\r\n");
                             }
                         }
                     }

@@ -124,7 +124,7 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                 return inputString;
             }
 
-            string resultOutput = inputString.Replace("'\n'", "\"\n\"");
+            string resultOutput = inputString.Replace("'\\n'", "\"\\n\"");
             #region 替换C++关于endl的输出
             resultOutput = resultOutput.Replace("std::endl", "endl     ");
             resultOutput = resultOutput.Replace("std::cout", "cout     ");
@@ -157,7 +157,7 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                 }
             }
 
-            resultOutput = resultOutput.Replace("'\0'", "0   ");
+            resultOutput = resultOutput.Replace("'\\0'", "0   ");
             nPos = 0;
             searchKey = "NULL";
             bRoute = true;

@@ -252,7 +252,6 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
                 string strPrefix = strTemExp.Substring(0, istrTemExpBegin);
                 string strSuffix = strTemExp.Substring(istrTemExpEnd + strVBMutilFormat_BracketEnd.Length);
 
-                string strHeadOfParam_Params = strTemFormat.Substring(0, 1);
                 // Empty items are dropped, so "|\a,,b\|" gives two variants, not three.
                 string[] arrforFormat = strTemFormat.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
