@@ -1,6 +1,7 @@
 using SYNETOR.CBT.Core.ClientBiz.AutomationTest;
 using SYNETOR.CBT.Core.ClientBiz.Engine;
 using SYNETOR.CBT.Core.ClientBiz.Engine.Timer;
+using SYNETOR.CBT.Core.ClientBiz.TestTools;
 using SYNETOR.CBT.Core.DomainService;
 using SYNETOR.Infrastructure.OS;
 using SYNETOR.Infrastructure.TSF;
@@ -38,6 +39,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
             container.Register<ClientSetting>(Lifestyle.Singleton);
             container.Register<ClientPathDefine>(Lifestyle.Singleton);
             container.Register<LoginEngine>(Lifestyle.Singleton); 
+            container.Register<ITestToolCollection, TestToolCollection>(Lifestyle.Singleton);
 
              container.Register<ExamContoller>(Lifestyle.Singleton);
             container.Register<DevContoller>(Lifestyle.Singleton);

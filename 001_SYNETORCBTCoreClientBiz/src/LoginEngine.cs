@@ -37,7 +37,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
         {
             _serviceInvoke.Invoke<ICandidateService>(x => CandidateTest = x.GetCandidateTest(candidateTestCode));
             if (CandidateTest == null)
-                throw new Exception("candidate_not_found");
+                throw new System.Exception("candidate_not_found");
 
             _serviceInvoke.Invoke<ICandidateService>(x => {
                 var photo = x.GetCandidatePhoto(CandidateTest.Candidate.Photo);
@@ -88,7 +88,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
             if (!resultkv.Key)
             {
                 if (throwError)
-                    throw new Exception("testsession_exist");
+                    throw new System.Exception("testsession_exist");
             }
             else
             {
@@ -99,7 +99,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 else
                 {
                     if (throwError)
-                        throw new Exception(string.Format("错误的二次登陆参数:{0}", resultkv.Value));
+                        throw new System.Exception(string.Format("错误的二次登陆参数:{0}", resultkv.Value));
                 }
             }
             return loginTsType;
@@ -109,7 +109,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
             string loginTestSessionType = string.Empty;
 
             if (LoginSession == null)
-                throw new Exception("未执行登录操作");
+                throw new System.Exception("未执行登录操作");
             _serviceInvoke.Invoke<ISettingService>(x =>
             {
                 if (x.Value("TestingResumePassword") == password)
@@ -117,7 +117,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 else if (x.Value("TestingRestartPassword") == password)
                     loginTestSessionType = "TestingRestartPassword";
                 else
-                    throw new Exception("二次登录密码错误");
+                    throw new System.Exception("二次登录密码错误");
             }
             );
             return loginTestSessionType;
@@ -133,7 +133,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 _testEngine.ResumeTestSession(LoginSession.Sid);
             }
             else
-                throw new Exception(string.Format("错误的二次登陆参数:{0}",loginTestSessionType));
+                throw new System.Exception(string.Format("错误的二次登陆参数:{0}",loginTestSessionType));
         }
 
         public void BeforeTesting(bool saveFileAttrFlag, string[] monitorProcessList)
@@ -154,9 +154,9 @@ namespace SYNETOR.CBT.Core.ClientBiz
             {
                 var orgLevelList = x.GetOrgLevelByPassword(password);
                 if (orgLevelList.Count == 0)
-                    throw new Exception("考场管理员密码错误");
+                    throw new System.Exception("考场管理员密码错误");
                 else if (!orgLevelList.Contains(OrgLevelEnum.TestRoom))
-                    throw new Exception("不具备考场管理员权限");
+                    throw new System.Exception("不具备考场管理员权限");
             }));
         }
 

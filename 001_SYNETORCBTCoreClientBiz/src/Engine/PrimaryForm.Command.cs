@@ -28,6 +28,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
     using System.Text;
+    using Interaction = SYNETOR.CBT.Core.ClientBiz.TestingPaper.Interaction;
 
     public partial class TestEngine
     {
@@ -586,10 +587,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
             ex = RsyncUploadTimer.Stop(true);
             if (ex != null) throw ex;
 
-            ProcessMonitorTimer.Stop(true);
+            ex = ProcessMonitorTimer.Stop(true);
             if (ex != null) throw ex;
 
-            InputRecordTimer.Stop(true);
+            ex = InputRecordTimer.Stop(true);
 
             if (ex != null) throw ex;
         }
@@ -652,7 +653,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                 SYNETOR.QB.DomainModel.Mark.InteractionFileOperationReply fileOperationReply = (SYNETOR.QB.DomainModel.Mark.InteractionFileOperationReply)ft.BindReply.Internal;
 
                 //如果空闲时间用完，此时需要自动变更状态为已完成。
-                fileOperationReply.UpdateReplyState();
+                ft.BindReply.UpdateFileOperationReplyState();
 
                 data.AppendLine(ft.Sid);
 

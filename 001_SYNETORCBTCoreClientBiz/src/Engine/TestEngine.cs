@@ -23,6 +23,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
     using SYNETOR.QB.DomainModel.Entity;
     using System.Collections.Specialized;
     using SYNETOR.QB.DomainModel.PaperBind;
+    using Paper = SYNETOR.CBT.Core.ClientBiz.TestingPaper.Paper;
+    using SubItem = SYNETOR.CBT.Core.ClientBiz.TestingPaper.SubItem;
+    using Interaction = SYNETOR.CBT.Core.ClientBiz.TestingPaper.Interaction;
+    using CommonData = SYNETOR.QB.FileOperationItem.Mark.Interface.CommonData;
 
     /// <summary>
     /// 考试引擎：负责考试会话、试卷资源、页面导航、作答提交与评分。

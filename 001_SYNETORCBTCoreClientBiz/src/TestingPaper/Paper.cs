@@ -110,9 +110,9 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 				}
 			}
 
-			//给AI题指定存放目录
-			foreach (var ii in this.SubItems.Select(x => x.Value).Where(x => x.SubItemType == SubItemType.AISubItem)) {
-				// The provider must be supplied whenever the paper has AI sub items, because it is
+			//给AI题和文件操作题指定存放目录
+			foreach (var ii in this.SubItems.Select(x => x.Value).Where(x => x.SubItemType == SubItemType.AISubItem || x.SubItemType == SubItemType.FileOperation)) {
+				// The provider must be supplied whenever the paper has AI or file-operation sub items, because it is
 				// called without a null check.
 				ii.ReplyDirectory = replyDirectoryProvider(ii);
 				FileUtils.EnsureDirectoryExists(ii.ReplyDirectory);

@@ -105,7 +105,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         public void RefreshUI()
         {
             // With no bound reply, the question counts as unanswered and unflagged.
-            var replyed = this.interaction.BindReply != null && this.interaction.BindReply.ReplyStatus == ReplyStatusEnum.Replyed;
+            var replyed = this.interaction.BindReply != null && this.interaction.BindReply.ReplyStatus == ReplyStatusEnum.Replied;
             var flagged = this.interaction.BindReply != null && this.interaction.BindReply.CheckStatus == CheckStatusEnum.Checked;
             this.panelBottom.BackgroundImage = flagged ? global::SYNETOR.CBT.Core.ClientBiz.Properties.Resources.snnavitem_flagged : global::SYNETOR.CBT.Core.ClientBiz.Properties.Resources.snnavitem_unflagged;
             // The eight branches cover every combination of answered, focused and hovered, so

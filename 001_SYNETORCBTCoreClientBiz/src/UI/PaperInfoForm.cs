@@ -11,6 +11,8 @@ using SYNETOR.QB.DomainModel.Entity;
 
 namespace SYNETOR.CBT.Core.ClientBiz.UI
 {
+    using Paper = SYNETOR.CBT.Core.ClientBiz.TestingPaper.Paper;
+    using SubItem = SYNETOR.QB.DomainModel.Entity.SubItem;
     /// <summary>
     /// Shows a tree of the candidate, the test session and the paper, and the selected node's
     /// properties in the grid.

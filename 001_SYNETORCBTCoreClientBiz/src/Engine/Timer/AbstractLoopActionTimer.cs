@@ -8,6 +8,7 @@ using log4net;
 
 namespace SYNETOR.CBT.Core.ClientBiz.Engine.Timer
 {
+	using Exception = System.Exception;
 	/// <summary>
 	/// 循环执行指定操作
 	/// </summary>

@@ -6,6 +6,7 @@ using System.Threading;
 
 namespace SYNETOR.CBT.Core.ClientBiz.Engine.Timer
 {
+	using Exception = System.Exception;
 	/// <summary>
 	/// 提交用时计时器
 	/// </summary>

@@ -6,6 +6,7 @@ using System.Reactive.Subjects;
 
 namespace SYNETOR.CBT.Core.ClientBiz.Engine.Timer
 {
+	using Exception = System.Exception;
 	/// <summary>
 	/// 判断是否同步操作界面的状态
 	/// </summary>

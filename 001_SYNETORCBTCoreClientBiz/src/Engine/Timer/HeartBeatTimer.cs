@@ -5,6 +5,7 @@ using System.Threading;
 
 namespace SYNETOR.CBT.Core.ClientBiz.Engine.Timer
 {
+	using Exception = System.Exception;
 	/// <summary>
 	/// 考试系统登录心跳计时器。
 	/// </summary>
