@@ -85,12 +85,14 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
         public static void ResetRecentFiles(List<string> files)
         {
             var recentDir = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
+            if (recentDir.Length == 0) // Mono gives Recent no path: where Windows keeps it
+                recentDir = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent")).FullName;
             foreach (var recentFile in Directory.EnumerateFiles(recentDir))
                 File.Delete(recentFile);
 
             foreach (var file in files)
             {
-                var fileName = file.Split('\\').Last();
+                var fileName = file.Split('\\', '/').Last();
                 var shell = new IWshRuntimeLibrary.WshShell();
                 var shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(Path.Combine(recentDir, string.Format("{0}.lnk", fileName)));
                 shortcut.TargetPath = file;
