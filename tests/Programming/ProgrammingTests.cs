@@ -71,9 +71,12 @@ namespace Tests.Programming
         [InlineData("CPlus2", "if ( p == NULL ) s[ 0 ] = '\\0' ;", "if(p==0)s[0]=0;")]
         [InlineData("CPlus2", "c = '\\n' ;", "c=\"\\n\";")]
         [InlineData("Java", "System.out.println( \"Hi \" + x ) ;", "System.out.println(\"Hi \"+x);")]
-        public void P2_ProgramTextIsNormalised(string subject, string line, string expected)
+        [InlineData("C", "printf(\"x=%.2f\\n\", x);", "printf(\"x=%.2f\\n\",x);")]
+        [InlineData("C", "if (sum > 0)\r\n        sum = sum - 1;", "if(sum>0)sum=sum-1;")]
+        [InlineData("C", "x = 1 ;", "}", "BeginFlag='/**********end**********/' Seq='1'")]
+        public void P2_ProgramTextIsNormalised(string subject, string line, string expected, string findParams = Text)
         {
-            var r = kit.Score(subject, "prog.src", CSource(line), Pt("ProgText", Text, expected)).Single();
+            var r = kit.Score(subject, "prog.src", CSource(line), Pt("ProgText", findParams, expected)).Single();
             Assert.Equal(expected, r.KsAnswerText);
             Assert.True(r.Passed, r.Description);
         }
@@ -114,11 +117,14 @@ namespace Tests.Programming
         [InlineData("PropKey='GetParentCtl' ColumnName='Begin VB.CommandButton Command1'", "Frame Frame1")]
         [InlineData("PropKey='FindText' Find='Dim s' Seq='0'", "True")]
         [InlineData("PropKey='FindText' Seq='2'", "BeginVB.FormForm1")]
+        [InlineData("PropKey='FindText' Find='End Sub' Seq='30'", "True")]
         [InlineData("PropKey='FileCompare' SysStdFile='std.frm' MatchType='97'", "True")]
         [InlineData("PropKey='FileCompare' SysStdFile='std.frm'", "False")]
+        [InlineData("PropKey='FileCompare' SysStdFile='same.frm'", "True")]
         public void P3_VisualBasicChecks(string findParams, string expected)
         {
             kit.Write("std.frm", Form.ToLower());
+            kit.Write("same.frm", Form);
             var r = kit.Score("VB", "Form1.frm", Form, Pt("ProgText", findParams, expected)).Single();
             Assert.Equal(expected, r.KsAnswerText);
             Assert.True(r.Passed, r.Description);
@@ -156,27 +162,32 @@ namespace Tests.Programming
         [InlineData("CompareType='2' Row='0'", "3\r\n6\r\n9", "3#6#9")]
         [InlineData("CompareType='2' Row='5'", "3", "5行不存在")]
         [InlineData("CompareType='2' Row='3' Find='9'", "3\r\n6\r\n9 9", "True")]
+        [InlineData("CompareType='0' CompareValueType='0'", null, "false")]
         public void P5_OutputComparedWithStandardFile(string findParams, string output, string expected)
         {
             kit.Write("std.txt", "3\r\n6\r\n9");
-            var r = kit.Score("C", "out.txt", output, Pt("ProgOutput", "SysStdFile='std.txt' " + findParams, expected)).Single();
+            if (output != null) kit.Write("out.txt", output);
+            var r = Parse("C", "out.txt", Pt("ProgOutput", "SysStdFile='std.txt' " + findParams, expected)).Score(kit.Dir, kit.Dir).Single();
             Assert.Equal(expected, r.KsAnswerText);
             Assert.True(r.Passed, r.Description);
         }
 
-        // P6: compile checks run the configured compiler; Java compile and run.
+        // P6: compile checks run the configured compiler; Java compile and run, its output against a standard file.
+        private const string Run = "CompilerExe='javac' JavaClassFileName='Hello.java' SysStdFile='std.txt' CompareType='0'";
         [Theory]
         [InlineData("C", "ProgCompile", "CompilerExe='gcc' CompileOptions='-o p'", "p.c", "int main(){return 0;}", "true")]
         [InlineData("C", "ProgCompile", "CompilerPath='/usr/bin' CompilerExe='gcc' CompileOptions='-o p'", "p.c", "int main(){return 0}", "false")]
         [InlineData("Java", "ProgCompile", "CompilerExe='javac'", "Hello.java", "class Hello{}", "true")]
         [InlineData("Java", "ProgCompile", "CompilerExe='javac'", "Hello.java", "class Hello{", "false")]
-        [InlineData("Java", "ProgCompileOutput", "CompilerExe='javac' JavaClassFileName='Hello.java'", "Hello.java", "class Hello{public static void main(String[] a){}}", "")]
-        [InlineData("Java", "ProgCompileOutput", "CompilerExe='javac' JavaClassFileName='Hello.java'", "Hello.java", "class Hello{", "false")]
+        [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){System.err.print(new String(new char[200000]));System.out.println(\"Hello \"+55);}}", "true")]
+        [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){System.out.println(\"Hello 5\");}}", "false")]
+        [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{", "false")]
         public void P6_CompileWithConfiguredCompiler(string subject, string type, string findParams, string file, string source, string expected)
         {
+            kit.Write("std.txt", "Hello 55");
             var r = kit.Score(subject, file, source, Pt(type, findParams, expected)).Single();
             Assert.True(r.Passed, r.Description);
-            Assert.Equal(expected == "" ? null : expected, r.KsAnswerText);
+            Assert.Equal(expected, r.KsAnswerText);
         }
 
         // P7: standard answers with templates.
@@ -208,7 +219,8 @@ namespace Tests.Programming
             Assert.Equal("3.14,a", ProgrammingScoreUtils.RemoveLastSplitChar(sb.ToString()));
             Assert.False(ProgrammingScoreUtils.IsNumeric("x1"));
             string file = kit.Write("a.docx", "");
-            Assert.True(ProgrammingScoreUtils.FileExist(new FileInfo(file + "x")));
+            Assert.True(ProgrammingScoreUtils.FileExist(new FileInfo(file)));
+            Assert.False(ProgrammingScoreUtils.FileExist(new FileInfo(file + "x")));
             Assert.Equal("", ProgrammingScoreUtils.HanleFileExceptionWinTest(file, new[] { ".DOCX" }.ToList()));
             Assert.Contains("不是正规的文档", ProgrammingScoreUtils.HanleFileExceptionWinTest(file, new[] { ".xls" }.ToList()));
             Assert.Throws<IllegalMarkParamException>(() => ProgrammingScoreUtils.HanleFileException(new FileInfo(file + "x"), new[] { ".docx" }.ToList()));

@@ -78,8 +78,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         // so the shared mark dictionaries fill in the order fragments are
                         // processed.
                         str = StrFormatting(sbStr);
-                        // With IsHasMark true, the surviving lines are joined with no separator,
-                        // so the fragment becomes one line.
+                        // With IsHasMark true, the surviving lines are trimmed and joined with no
+                        // separator, so the fragment becomes one line.
                         HandleNotes(ref str, true);
                         ListStrAry.Add(str);
                     }
@@ -144,9 +144,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 }
             }
 
-            // The minus one drops the last character of the content, so a fragment that runs to
-            // the end of the text loses its final character.
-            string subContent = AnalyticalContent.Substring(startIndex, AnalyticalContent.Length - startIndex - 1);
+            string subContent = AnalyticalContent.Substring(startIndex);
             string[] strAry = subContent.Replace(MarkStart, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strAry != null && strAry.Count() > 0)
@@ -274,7 +272,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     {
                         if (IsHasMark)
                         {
-                            sbNotes.Append(subCont);
+                            sbNotes.Append(subCont.Trim());
                         }
                         else
                         {
@@ -789,9 +787,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             }
             else
             {
-                // Seq is 1-based, yet the last line is rejected: with 5 lines, Seq 5 reports a
-                // missing line.
-                if (Seq < texts.Count())
+                // Seq is 1-based: with 5 lines, Seq 5 is the last line.
+                if (Seq <= texts.Count())
                 {
                     AnaCont = texts[Seq - 1];
                 }
@@ -872,9 +869,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     Rsult = AnalyticalContent.ToUpper().Equals(ComparefileContent.ToUpper()).ToString();
                     break;
                 default:
-                    // Only the compared text is upper-cased here, so a reference with lower-case
-                    // letters never matches.
-                    Rsult = AnalyticalContent.Equals(ComparefileContent.ToUpper()).ToString();
+                    Rsult = AnalyticalContent.Equals(ComparefileContent).ToString();
                     break;
             }
             return Rsult;

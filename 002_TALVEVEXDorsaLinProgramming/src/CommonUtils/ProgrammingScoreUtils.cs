@@ -145,8 +145,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonUtils
         /// <param name="file"></param>
         public static bool FileExist(System.IO.FileInfo file)
         {
-            // This returns true when the file does NOT exist. A null file gives false.
-            if (file != null && !file.Exists)
+            // A null file gives false.
+            if (file != null && file.Exists)
             {
                 return true;
             }

@@ -73,12 +73,13 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
 
             KsAnswerOfString ksAnw = new KsAnswerOfString();
 
-            // A missing candidate file is scored as "true", not "false"; the same holds further
-            // down when the reference file is empty.
+            // A missing candidate file is scored as "false"; an empty reference file further down
+            // makes every candidate pass.
             if (!System.IO.File.Exists(objFile))
             {
-                log.Debug("要评分的文件'" + objFile + "'不存在。");
-                ksAnw.KsAnswerTxt = "true";
+                ksAnw.KsAnswerDescription = "要评分的文件'" + objFile + "'不存在。";
+                log.Debug(ksAnw.KsAnswerDescription);
+                ksAnw.KsAnswerTxt = "false";
                 return ksAnw;
             }
 

@@ -77,11 +77,13 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
         public override string FormatKsAnswerBySubject(string ksAnswerText)
         {
             // Zeros in decimals are trimmed before whole all-zero tokens are collapsed. For
-            // example, "00.500" becomes "0.5".
-            string strResult = TrimContinueZero(ksAnswerText);
+            // example, "00.500" becomes "0.5". String and char literals are set aside meanwhile.
+            var dicDoubleMark = new Dictionary<string, string>();
+            var dicSingleMark = new Dictionary<string, string>();
+            string strResult = TrimContinueZero(HandleFormat.HandleStringFormat(ksAnswerText, ref dicDoubleMark, ref dicSingleMark, 0));
             strResult = IdentifierAllZero(strResult);
 
-            return strResult;
+            return HandleFormat.RecoveryJavaAndCAndCPlusStringFormat(strResult, dicDoubleMark, dicSingleMark);
         }
 
         /// <summary>

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using TALVEVEX.DorsaLin.Programming.CommonParse;
-
 namespace TALVEVEX.DorsaLin.Programming.FindParse
 {
     /// <summary>
@@ -10,12 +7,8 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
     {
         public override string FormatKsAnswerBySubject(string ksAnswerText)
         {
-            // ReplaceSpecialChar pads its replacements with spaces, so the spacing is normalised again.
-            var dicDoubleMark = new Dictionary<string, string>();
-            var dicSingleMark = new Dictionary<string, string>();
-            string strResult = HandleFormat.HandleStringFormat(ReplaceSpecialChar(ksAnswerText), ref dicDoubleMark, ref dicSingleMark, 0);
-            strResult = HandleFormat.RecoveryJavaAndCAndCPlusStringFormat(strResult, dicDoubleMark, dicSingleMark);
-            return base.FormatKsAnswerBySubject(strResult);
+            // ReplaceSpecialChar pads its replacements with spaces; the C formatting normalises the spacing again.
+            return base.FormatKsAnswerBySubject(ReplaceSpecialChar(ksAnswerText));
         }
     }
 }

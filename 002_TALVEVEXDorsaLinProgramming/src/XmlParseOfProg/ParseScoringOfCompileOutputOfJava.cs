@@ -21,7 +21,7 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
             findParam.CompileOutput = xe.GetAttribute(XmlScoringResource.CompileOutput);
             // The class file name is read alongside the compile settings, so the one element
             // describes both the build and what is run.
-            findParam.JavaClassFileName = xe.GetAttribute(XmlScoringResource.JavaClassFileName);
+            findParam.JavaClassFileName = xe.GetAttribute(XmlScoringResource.JavaClassFileName).Trim();
 
             findParam.SysStdFile = xe.GetAttribute(XmlScoringResource.SysStdFile);
             // CompareType goes through ScoringConst.SetFindParam rather than being stored as the

@@ -72,29 +72,40 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse.Java
             // with srcDir again below does not double the folder.
             string newdest_fileName = System.IO.Path.Combine(srcDir, JavaClassFileName);
 
-            RunJavaClass(System.IO.Path.Combine(srcDir, newdest_fileName));
-
-            // Only the compile failure path sets KsAnswerTxt. After a run the answer object is
-            // returned without it.
-            return ksAnw;
+            // The program's standard output is compared with SysStdFile as a ProgOutput point compares its output file.
+            string outFile = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(outFile, RunJavaClass(System.IO.Path.Combine(srcDir, newdest_fileName)));
+                return new ProgOutputScoringFindParam { SysStdFile = SysStdFile, CompareType = CompareType }.GetKsAnswer(outFile, scoringResourcePath);
+            }
+            finally
+            {
+                System.IO.File.Delete(outFile);
+            }
         }
 
         /// <summary>
         /// 执行Java Class文件。
         /// </summary>
-        private void RunJavaClass(string fullPathFile)
+        private string RunJavaClass(string fullPathFile)
         {
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo.RedirectStandardError = true;
+            p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.UseShellExecute = false;
 
-            // "java" must be found on the PATH. Standard error is redirected but never read, so a
-            // run that writes a lot to stderr can block WaitForExit.
+            // "java" must be found on the PATH. Standard error is read beside standard output, so
+            // neither can block the run.
             p.StartInfo.FileName = "java";
             p.StartInfo.Arguments = "\"" + fullPathFile + "\"";
             p.Start();
+            var errors = p.StandardError.ReadToEndAsync();
+            string output = p.StandardOutput.ReadToEnd();
             // There is no timeout, so a candidate program that never ends blocks scoring.
             p.WaitForExit();
+            log.Info("运行信息:" + errors.Result);
+            return output;
         }
         #endregion
     }
