@@ -4,7 +4,7 @@
 set -u
 cd "$(dirname "$0")"
 need=""
-for p in mono:mono-complete xvfb-run:xvfb rsync:rsync gcc:gcc javac:default-jdk-headless; do
+for p in mono:mono-complete xvfb-run:xvfb xdotool:xdotool rsync:rsync gcc:gcc javac:default-jdk-headless; do
   command -v "${p%%:*}" >/dev/null 2>&1 || need="$need ${p#*:}"
 done
 if [ -n "$need" ]; then

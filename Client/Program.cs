@@ -12,8 +12,11 @@ using SYNETOR.CBT.Core.DomainService.Interface;
 using SYNETOR.CBT.Core.Thrift.Service.Client;
 using SYNETOR.CBT.Core.Thrift.Service.Client.Common;
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 [assembly: System.Reflection.AssemblyVersion("1.0.0.0")]
@@ -40,6 +43,8 @@ namespace SYNETOR.CBT.Client
             Cef.Initialize();
             var setting = container.GetInstance<ClientSetting>();
             setting.Load();
+            if (setting.TestingEnvDetModeOption && !VerifyEnvironment(container.GetInstance<ClientPathDefine>().ReplyPath))
+                return;
             var ctl = container.GetInstance<IContoller>();
             ctl.RegisterAutomationTestOnOff();
             ctl.RegisteAltF4ApplicationExit();
@@ -64,10 +69,12 @@ namespace SYNETOR.CBT.Client
             engine.TimerExceptionRaise.Merge(engine.HeartBeatTimer.ExceptionRaise).Subscribe(x => _log.Error(x.Key, x.Value));
 
             var login = container.GetInstance<LoginEngine>();
+            // 推送连接在BeforeTesting中创建，服务器强制交卷后经界面线程的同步上下文退出程序
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
                 Login(login, engine, auto, automation, code, codes.Skip(1).FirstOrDefault());
-                login.BeforeTesting(true, new string[0]);
+                login.BeforeTesting(true, (ConfigurationManager.AppSettings["ProcessMonitorTimer.MonitorProcessList"] ?? "").Split(','));
                 ctl.LockScreen();
                 engine.SetCurrentFileOperationInteractions(engine.Paper.Interactions.Select(x => x.Value));
                 engine.Start();
@@ -93,6 +100,32 @@ namespace SYNETOR.CBT.Client
 
             Application.Run(new MainForm(engine, login, ctl, setting.DevMode, auto, automation));
             Cef.Shutdown();
+        }
+
+        /// <summary>
+        /// 检测考试环境：屏幕分辨率或作答文件夹所在磁盘的剩余空间不足时提示并退出；内存不足时询问是否继续
+        /// </summary>
+        static bool VerifyEnvironment(string replyPath)
+        {
+            try
+            {
+                LocalComputer.VerifyScreenBounds();
+                LocalComputer.VerifyDiskDriveFreeSpace(Path.GetPathRoot(Path.GetFullPath(replyPath)));
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message, "考试系统");
+                return false;
+            }
+            try
+            {
+                LocalComputer.VerifyMemoryDriveSize();
+            }
+            catch (SystemException e)
+            {
+                return MessageBox.Show(e.Message, "考试系统", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            }
+            return true;
         }
 
         /// <summary>

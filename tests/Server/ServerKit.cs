@@ -23,7 +23,8 @@ namespace Tests.Server
     {
         public const string Code = "2024010001";
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "cbt-server-" + Guid.NewGuid().ToString("N"));
-        public readonly int ThriftPort = FreePort(), PushPort = FreePort(), RsyncPort = FreePort();
+        public readonly int ThriftPort, PushPort;
+        public int RsyncPort;
         public Host Host;
         public ExamServerState State { get { return Host.State; } }
         Process _rsync;
@@ -32,6 +33,8 @@ namespace Tests.Server
         public ServerKit(Action<string> editData = null)
         {
             string data = Path.Combine(Dir, "data");
+            var ports = FreePorts(3);
+            ThriftPort = ports[0]; PushPort = ports[1]; RsyncPort = ports[2];
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "ExamServer", "data"), data);
             if (editData != null) editData(data);
             Host = Host.Start(ThriftPort, PushPort, data);
@@ -39,21 +42,33 @@ namespace Tests.Server
         }
 
         /// <summary>
-        /// rsync --daemon with stubs/rsyncd.conf, its secrets (mode 600) from the server's settings, as stubs/servers.sh starts it.
+        /// rsync --daemon with stubs/rsyncd.conf, its secrets (mode 600) from the server's settings, as stubs/servers.sh starts it;
+        /// up when it greets, on another port when it could not bind.
         /// </summary>
-        public void StartRsync()
+        void StartRsync()
         {
             string root = Path.Combine(Dir, "rsync");
             Directory.CreateDirectory(Path.Combine(root, "files"));
             string secrets = Path.Combine(root, "rsyncd.secrets");
             File.WriteAllText(secrets, State.Settings["FileRsyncModuleAccount"] + ":" + State.Settings["FileRsyncModulePassword"] + "\n");
             Process.Start("chmod", "600 " + secrets).WaitForExit();
-            var psi = new ProcessStartInfo("rsync", string.Format("--daemon --no-detach --config={0} --address=127.0.0.1 --port={1}",
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "rsyncd.conf"), RsyncPort)) { UseShellExecute = false };
-            psi.EnvironmentVariables["CBT_RSYNC_ROOT"] = root;
-            psi.EnvironmentVariables["CBT_RSYNC_UID"] = "0";
-            _rsync = Process.Start(psi);
-            for (int i = 0; i < 100 && !Answers(RsyncPort); i++) Thread.Sleep(50);
+            for (int i = 0; i < 200 && !Greets(RsyncPort); i++)
+            {
+                if (_rsync != null && _rsync.HasExited)
+                {
+                    _rsync = null;
+                    RsyncPort = FreePorts(1)[0];
+                }
+                if (_rsync == null)
+                {
+                    var psi = new ProcessStartInfo("rsync", string.Format("--daemon --no-detach --config={0} --address=127.0.0.1 --port={1}",
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "rsyncd.conf"), RsyncPort)) { UseShellExecute = false };
+                    psi.EnvironmentVariables["CBT_RSYNC_ROOT"] = root;
+                    psi.EnvironmentVariables["CBT_RSYNC_UID"] = "0";
+                    _rsync = Process.Start(psi);
+                }
+                Thread.Sleep(50);
+            }
         }
 
         public void StopServers()
@@ -143,19 +158,25 @@ namespace Tests.Server
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
-        public static bool Answers(int port)
+        /// <summary>The rsync daemon's own answer: its greeting.</summary>
+        static bool Greets(int port)
         {
-            try { using (new TcpClient("127.0.0.1", port)) return true; }
-            catch (SocketException) { return false; }
+            try
+            {
+                using (var c = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 1000 })
+                    return (new StreamReader(c.GetStream()).ReadLine() ?? "").StartsWith("@RSYNCD:");
+            }
+            catch (Exception) { return false; }
         }
 
-        static int FreePort()
+        /// <summary>Distinct free ports: the listeners are all open before any is closed.</summary>
+        static int[] FreePorts(int count)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            var listeners = Enumerable.Range(0, count).Select(x => new TcpListener(IPAddress.Loopback, 0)).ToList();
+            listeners.ForEach(x => x.Start());
+            var ports = listeners.Select(x => ((IPEndPoint)x.LocalEndpoint).Port).ToArray();
+            listeners.ForEach(x => x.Stop());
+            return ports;
         }
 
         static void Copy(string from, string to)

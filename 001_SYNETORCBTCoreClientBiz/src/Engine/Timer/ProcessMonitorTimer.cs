@@ -53,7 +53,8 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine.Timer
 			if (monitorList.Count == 0)
 				return;
 
-			var found = Process.GetProcesses().Where(x => monitorList.Contains(x.ProcessName, StringComparer.OrdinalIgnoreCase)).ToList();
+			// By name: a process that ends while all processes are listed would make reading its name throw.
+			var found = monitorList.SelectMany(x => Process.GetProcessesByName(x)).ToList();
 			var newFound = found.Where(x => !_reportedProcessIds.Contains(x.Id)).ToList();
 			// Only processes still running are remembered, so a program started again is reported again.
 			_reportedProcessIds = new HashSet<int>(found.Select(x => x.Id));
