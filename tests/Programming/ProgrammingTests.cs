@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using SYNETOR.QB.FileOperationItem.Mark.Interface.CommonData;
 using TALVEVEX.DorsaLin.DorsaLinRule.Office;
+using TALVEVEX.DorsaLin.Programming.CommonParse;
 using TALVEVEX.DorsaLin.Programming.CommonUtils;
 using TALVEVEX.DorsaLin.Programming.FindParse;
 using TALVEVEX.DorsaLin.Programming.FindParse.Java;
@@ -20,6 +22,8 @@ namespace Tests.Programming
         public void Dispose() { kit.Dispose(); }
 
         private const string Text = "BeginFlag='/**********found**********/' EndFlag='/**********end**********/' Seq='1'";
+
+        private const string Next = "\r\n/**********end**********/\r\n//*****found*****\r\n";
 
         private static string CSource(string line)
         {
@@ -74,6 +78,9 @@ namespace Tests.Programming
         [InlineData("C", "printf(\"x=%.2f\\n\", x);", "printf(\"x=%.2f\\n\",x);")]
         [InlineData("C", "if (sum > 0)\r\n        sum = sum - 1;", "if(sum>0)sum=sum-1;")]
         [InlineData("C", "x = 1 ;", "}", "BeginFlag='/**********end**********/' Seq='1'")]
+        [InlineData("C", "x = 2.50 .", "x=2.5.")]
+        [InlineData("C", "f(\"1\",\"2\",\"3\",\"4\",\"5\",\"6\",\"7\",\"8\",\"9\",\"10\",\"11\");" + Next + "a;" + Next + "b;" + Next + "c;" + Next + "d;"
+            + Next + "e;" + Next + "f;" + Next + "g;" + Next + "h;" + Next + "i;" + Next + "g(\"x\");", "f(\"1\",\"2\",\"3\",\"4\",\"5\",\"6\",\"7\",\"8\",\"9\",\"10\",\"11\");")]
         public void P2_ProgramTextIsNormalised(string subject, string line, string expected, string findParams = Text)
         {
             var r = kit.Score(subject, "prog.src", CSource(line), Pt("ProgText", findParams, expected)).Single();
@@ -131,6 +138,14 @@ namespace Tests.Programming
         }
 
         [Fact]
+        public void P3_VisualBasicUnclosedQuoteIsOneLiteral()
+        {
+            var marks = new Dictionary<string, string>();
+            string handled = HandleFormat.HandleVBStringFormat("s = \"a  b", ref marks, 1);
+            Assert.Equal("s=\"a  b", HandleFormat.RecoveryVbStringFormat(handled, marks));
+        }
+
+        [Fact]
         public void P3_UnknownVisualBasicCheckFails()
         {
             var r = kit.Score("VB", "Form1.frm", Form, Pt("ProgText", "PropKey='Colour'", "x")).Single();
@@ -182,6 +197,7 @@ namespace Tests.Programming
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){System.err.print(new String(new char[200000]));System.out.println(\"Hello \"+55);}}", "true")]
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){System.out.println(\"Hello 5\");}}", "false")]
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{", "false")]
+        [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){while(true);}}", "false")]
         public void P6_CompileWithConfiguredCompiler(string subject, string type, string findParams, string file, string source, string expected)
         {
             kit.Write("std.txt", "Hello 55");
@@ -200,6 +216,7 @@ namespace Tests.Programming
         [InlineData("y={3,,4};", "1", "y = 4 ;", true)]
         [InlineData("z=[5,6];", "1", "z = 7 ;", false)]
         [InlineData("main(String[] args)", "1", "main(String[] args)", false)]
+        [InlineData("p(\"#{}!\");", "", "p(\"#{}!\");", true)]
         public void P7_TemplatesExpandStandardAnswers(string value, string valType, string line, bool passed)
         {
             string point = "<P ProgType='ProgText'><MarkRuleGroup><FindParams " + Text + "/><StdAnswer AnsType='1'><Value ValType='"

@@ -39,10 +39,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     if (_nPoints_Secondary > 0)
                     {
                         string _StrValue = _StrContent.Substring(_nPoints, _nPoints_Secondary - _nPoints + 1);
-                        // A key is the marker, then Seq, then SeqNumber, then the marker. Seq 1
-                        // with number 12 and Seq 11 with number 2 both give "…112…", and Add then
-                        // throws on the duplicate.
-                        string _StrKey = _DoubleMark + Seq.ToString() + SeqNumber.ToString() + _DoubleMark;
+                        // A key is the marker, then Seq, "_" and SeqNumber, then the marker; the
+                        // "_" keeps Seq 1 number 12 apart from Seq 11 number 2.
+                        string _StrKey = _DoubleMark + Seq.ToString() + "_" + SeqNumber.ToString() + _DoubleMark;
                         DicDoubleMark.Add(_StrKey, _StrValue);
                         SeqNumber++;
                         _nPoints = _nPoints_Secondary + 1;
@@ -52,7 +51,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     {
                         // An unclosed quote captures the rest of the line as a single literal.
                         string _StrValue = _StrContent.Substring(_nPoints);
-                        string _StrKey = _DoubleMark + Seq.ToString() + SeqNumber.ToString() + _DoubleMark;
+                        string _StrKey = _DoubleMark + Seq.ToString() + "_" + SeqNumber.ToString() + _DoubleMark;
                         DicDoubleMark.Add(_StrKey, _StrValue);
                         break;
                     }
@@ -65,8 +64,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             foreach (KeyValuePair<string, string> _DKV_Temp in DicDoubleMark)
             {
                 // Replace swaps every copy of the literal, so equal literals elsewhere share the
-                // first key. A literal that is already in the dictionary from an earlier call
-                // makes Add throw an ArgumentException.
+                // first key.
                 _StrContent = _StrContent.Replace(_DKV_Temp.Value, _DKV_Temp.Key);
             }
 
@@ -83,7 +81,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     if (_nPoints_Secondary > _nPoints)
                     {
                         string _StrValue = _StrContent.Substring(_nPoints, _nPoints_Secondary - _nPoints + 1);
-                        string _StrKey = _DoubleMark + Seq.ToString() + SeqNumber.ToString() + _DoubleMark;
+                        string _StrKey = _DoubleMark + Seq.ToString() + "_" + SeqNumber.ToString() + _DoubleMark;
                         DicSingleMark.Add(_StrKey, _StrValue);
                         // SeqNumber continues from the double-quote pass, so char literal keys do
                         // not start again at 1.
@@ -190,10 +188,14 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 {
                     _nPoints = _StrContent.IndexOf("\"", _nPoints);
                     _nPoints_Secondary = _StrContent.IndexOf("\"", _nPoints + 1);
-                    // An unclosed quote makes _nPoints_Secondary equal -1, so Substring gets a
-                    // negative length and throws.
+                    if (_nPoints_Secondary < 0)
+                    {
+                        // An unclosed quote captures the rest of the line as a single literal.
+                        DicDoubleMark.Add(_DoubleMark + IndexWhile.ToString() + "_" + SeqNumber.ToString() + _DoubleMark, _StrContent.Substring(_nPoints));
+                        break;
+                    }
                     string _StrValue = _StrContent.Substring(_nPoints, _nPoints_Secondary - _nPoints + 1);
-                    string _StrKey = _DoubleMark + IndexWhile.ToString() + SeqNumber.ToString() + _DoubleMark;
+                    string _StrKey = _DoubleMark + IndexWhile.ToString() + "_" + SeqNumber.ToString() + _DoubleMark;
                     DicDoubleMark.Add(_StrKey, _StrValue);
                     SeqNumber++;
                     _nPoints = _nPoints_Secondary + 1;

@@ -58,10 +58,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
             if (AnalyticalContent.IndexOf(MarkEnd, StringComparison.OrdinalIgnoreCase) > -1 && AnalyticalContent.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase) > -1)
             {
-                // The end marker is swapped for a placeholder before splitting, so only the
-                // case-exact marker splits even though the presence check above ignores case; each
-                // piece then holds text up to one end marker.
-                string[] strAry = AnalyticalContent.Replace(MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                // The end marker, in any letter case as in the presence check above, is swapped for
+                // a placeholder before splitting; each piece then holds text up to one end marker.
+                string[] strAry = Regex.Replace(AnalyticalContent, Regex.Escape(MarkEnd), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
                 List<string> ListStrAry = new List<string>();
                 for (int i = 0; i < strAry.Count(); i++)
                 {
@@ -72,7 +71,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         // Everything before the first start marker in this piece is dropped, so
                         // only the text between a start marker and the next end marker survives.
                         str = str.Substring(flag, str.Length - flag);
-                        str = str.Replace(MarkStart, null);
+                        str = Regex.Replace(str, Regex.Escape(MarkStart), "", RegexOptions.IgnoreCase);
                         StringBuilder sbStr = new StringBuilder(str);
                         // Formatting runs before comment removal, and each call advances WhileNum,
                         // so the shared mark dictionaries fill in the order fragments are
@@ -134,7 +133,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
             int startIndex = 0;
             // The start marker is searched SEQ times, each search beginning after the previous
-            // hit; if there are fewer hits, startIndex stays after the last one found.
+            // hit; fewer hits than SEQ is an error.
             for (int index = 0; index < SEQ; index++)
             {
                 if (AnalyticalContent.IndexOf(MarkStart, startIndex, StringComparison.OrdinalIgnoreCase) > -1)
@@ -142,10 +141,14 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     i = AnalyticalContent.IndexOf(MarkStart, startIndex, StringComparison.OrdinalIgnoreCase);
                     startIndex = i + MarkStart.Length;
                 }
+                else
+                {
+                    throw new IllegalMarkParamException("试题编号", "定义的答案编号不在解析后范围之内...");
+                }
             }
 
             string subContent = AnalyticalContent.Substring(startIndex);
-            string[] strAry = subContent.Replace(MarkStart, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strAry = Regex.Replace(subContent, Regex.Escape(MarkStart), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strAry != null && strAry.Count() > 0)
             {
@@ -346,7 +349,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 string m_Paraflag = ParaFlag;
                 try
                 {
-                    string[] strAry = AnalyticalContent.Replace(MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strAry = Regex.Replace(AnalyticalContent, Regex.Escape(MarkEnd), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
                     List<string> ListStrAry = new List<string>();
 
                     for (int i = 0; i < strAry.Count(); i++)
@@ -360,7 +363,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                             // begins on the next line. A piece with no CRLF makes Substring throw,
                             // which lands in the catch below.
                             str = "~" + str.Substring(flag, str.Length - flag);
-                            str = str.Substring(str.IndexOf("\r\n")).Replace(MarkStart, null);
+                            str = Regex.Replace(str.Substring(str.IndexOf("\r\n")), Regex.Escape(MarkStart), "", RegexOptions.IgnoreCase);
                             // When a ParaFlag is given, line breaks are kept because rows below
                             // the flag are picked by ParaRow.
                             VBHandleNotes(ref str, string.IsNullOrEmpty(ParaFlag));
@@ -485,10 +488,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                             {
                                 // A " '" counts as a comment start only when the quotes before it
                                 // are balanced, so an apostrophe inside a string literal is kept.
-                                if (!string.IsNullOrEmpty(element) && (NumOfCharCount(element, "\"") == 0 || NumOfCharCount(element, "\"") % 2 == 0))
+                                if (!string.IsNullOrEmpty(element) && NumOfCharCount(subCont.Substring(0, index1 + element.Length), "\"") % 2 == 0)
                                 {
-                                    if (index1 == 0) { notes = subCont.Substring(element.Length); }
-                                    else { notes = subCont.Substring(index1 - " '".Length); }
+                                    notes = subCont.Substring(index1 + element.Length);
                                     break;
                                 }
                                 // index1 tracks the offset of the next piece in the original line,
@@ -828,9 +830,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 FileContent = FileContent.Substring(0, index);
                 int numBEGIN = -1;
                 int numEnd = -1;
-                int kk = 0;
                 // Closed Begin...End blocks before the control are removed one by one, from the
-                // last, until the nearest open Begin is found; at most ten passes run.
+                // last, until the nearest open Begin is found or no Begin is left.
                 do
                 {
                     if (numBEGIN != -1 && numEnd != -1)
@@ -839,10 +840,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     }
                     numBEGIN = FileContent.LastIndexOf("BEGIN VB.", StringComparison.OrdinalIgnoreCase);
                     numEnd = FileContent.LastIndexOf("END\r\n", StringComparison.OrdinalIgnoreCase);
-                    kk++;
-                    if (kk == 10) break;
                 }
-                while (numBEGIN < numEnd);
+                while (numBEGIN != -1 && numBEGIN < numEnd);
 
                 if (numBEGIN != -1)
                 {

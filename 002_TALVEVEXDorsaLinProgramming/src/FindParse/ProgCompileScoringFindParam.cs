@@ -45,19 +45,21 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
         protected int CompileSrcFile(string srcFile)
         {
             srcFile = Path.GetFullPath(srcFile);
-            Process p = new Process();
-            p.StartInfo.FileName = Path.Combine(CompilerPath ?? "", CompilerExe ?? "");
-            p.StartInfo.Arguments = (CompileOptions + " \"" + srcFile + "\"").Trim();
-            p.StartInfo.WorkingDirectory = Path.GetDirectoryName(srcFile);
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.RedirectStandardOutput = true;
-            p.StartInfo.RedirectStandardError = true;
-            p.Start();
-            var errors = p.StandardError.ReadToEndAsync();
-            string messages = p.StandardOutput.ReadToEnd() + errors.Result;
-            p.WaitForExit();
-            log.Info("编译信息:" + messages);
-            return p.ExitCode;
+            using (Process p = new Process())
+            {
+                p.StartInfo.FileName = Path.Combine(CompilerPath ?? "", CompilerExe ?? "");
+                p.StartInfo.Arguments = (CompileOptions + " \"" + srcFile + "\"").Trim();
+                p.StartInfo.WorkingDirectory = Path.GetDirectoryName(srcFile);
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.RedirectStandardError = true;
+                p.Start();
+                var errors = p.StandardError.ReadToEndAsync();
+                string messages = p.StandardOutput.ReadToEnd() + errors.Result;
+                p.WaitForExit();
+                log.Info("编译信息:" + messages);
+                return p.ExitCode;
+            }
         }
 
         public string GetFindParseParamToString()

@@ -311,10 +311,9 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                 }
                 else
                 {
-                    // A '.' at index 0 keeps the dot but skips the character after it too, so ".5"
-                    // loses the 5.
+                    // A '.' at index 0 is kept as it is, and the scan goes on after it.
                     resultStr = resultStr + ".";
-                    tempStr = tempStr.Substring(2);
+                    tempStr = tempStr.Substring(1);
                 }
             }
 

@@ -112,9 +112,6 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
 
                 if (xn.Name.Equals(XmlScoringResource.Value, StringComparison.OrdinalIgnoreCase))
                 {
-                    // The increment template is always expanded here, even on the ValType 1 path,
-                    // which does not use the result.
-                    List<string> lstSring = FormatExpOfTemp(xn.InnerText);
                     //判断Value是否替换模板(ValType为1时替换模板)
                     if (xn.Attributes["ValType"] != null && xn.Attributes["ValType"].InnerText.ToString() == "1")
                     {
@@ -124,6 +121,7 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
                     }
                     else
                     {
+                        List<string> lstSring = FormatExpOfTemp(xn.InnerText);
                         if (lstSring.Count == 0)
                         {
                             // Text with no usable #{...}! template is kept exactly as written, as
@@ -182,10 +180,10 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
                 string strSuffix = strTemExp.Substring(istrTemExpEnd + strSuffixFlag.Length);  //后缀
 
                 //定义变量和步长
-                string strHeadOfParam = strTemFormat.Substring(0, 1);
-                if ("+".Equals(strHeadOfParam) || "-".Equals(strHeadOfParam))
+                // An empty "#{}!" has no head and, like a "+" or "-" format with no "~", gives no variants.
+                string strHeadOfParam = strTemFormat.Length > 0 ? strTemFormat.Substring(0, 1) : "";
+                if (("+".Equals(strHeadOfParam) || "-".Equals(strHeadOfParam)) && strTemFormat.Contains(strAutoFlag))
                 {
-                    // If the format has no "~", IndexOf returns -1 and Substring(1, -2) throws.
                     int strAutoBeg = strTemFormat.IndexOf(strAutoFlag);
                     string strCount = strTemFormat.Substring(strAutoBeg + strAutoFlag.Length);  //替换公式自增速度
                     string strVar = strTemFormat.Substring(1, strAutoBeg - 1);                //替换公式中的自增变量

@@ -16,6 +16,11 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse.Java
         /// </summary>
         private ILogger log = LoggerClient.GetLogger("ProgCompileOutputScoringOfJavaFindParam");
 
+        /// <summary>
+        /// 运行Java程序的最长时间(毫秒)。
+        /// </summary>
+        private const int RunTimeout = 10000;
+
         #endregion
 
         #region XML配置属性。
@@ -90,22 +95,28 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse.Java
         /// </summary>
         private string RunJavaClass(string fullPathFile)
         {
-            System.Diagnostics.Process p = new System.Diagnostics.Process();
-            p.StartInfo.RedirectStandardError = true;
-            p.StartInfo.RedirectStandardOutput = true;
-            p.StartInfo.UseShellExecute = false;
+            using (System.Diagnostics.Process p = new System.Diagnostics.Process())
+            {
+                p.StartInfo.RedirectStandardError = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.UseShellExecute = false;
 
-            // "java" must be found on the PATH. Standard error is read beside standard output, so
-            // neither can block the run.
-            p.StartInfo.FileName = "java";
-            p.StartInfo.Arguments = "\"" + fullPathFile + "\"";
-            p.Start();
-            var errors = p.StandardError.ReadToEndAsync();
-            string output = p.StandardOutput.ReadToEnd();
-            // There is no timeout, so a candidate program that never ends blocks scoring.
-            p.WaitForExit();
-            log.Info("运行信息:" + errors.Result);
-            return output;
+                // "java" must be found on the PATH. Standard error is read beside standard output, so
+                // neither can block the run.
+                p.StartInfo.FileName = "java";
+                p.StartInfo.Arguments = "\"" + fullPathFile + "\"";
+                p.Start();
+                var errors = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEndAsync();
+                // A program still running after RunTimeout is killed and scored on what it wrote.
+                if (!p.WaitForExit(RunTimeout))
+                {
+                    p.Kill();
+                }
+                p.WaitForExit();
+                log.Info("运行信息:" + errors.Result);
+                return output.Result;
+            }
         }
         #endregion
     }
