@@ -153,6 +153,8 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 if (process.Id != currentProcess.Id
                     && process.MainModule.FileName == currentProcess.MainModule.FileName)
                     return process;
+                else
+                    process.Dispose();
             return null;
         }
 

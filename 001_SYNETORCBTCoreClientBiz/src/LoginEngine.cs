@@ -43,11 +43,8 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 var photo = x.GetCandidatePhoto(CandidateTest.Candidate.Photo);
                 if (photo != null)
                 {
-                    Image tmpimage = null;
-                    using (MemoryStream ms = new MemoryStream(photo))
-                    {
-                        tmpimage = Image.FromStream(ms);
-                    }
+                    // The image reads from its stream for as long as it lives, so the stream stays open.
+                    Image tmpimage = Image.FromStream(new MemoryStream(photo));
                     CandidatePhoto = tmpimage;
                 }
             }

@@ -95,6 +95,7 @@ namespace Tests.ClientBiz
             i3.ResourceList.Add(new ItemResource { Sid = "R2", TargetSid = "S4", ResourceType = ResourceType.Material, FileExt = ".zip", ResourceDataObj = new ResourceData { Data = Zip("readme.txt", "read me") } });
             var paper = new QB.Paper { Sid = "P1", Code = "P1", Name = "paper", Duration = 60 };
             paper.Parts.Add(new Part { Sid = "PA", SectionParts = { Section("SA", i1, i2), Section("SB", i3) } });
+            paper.Parts[0].SectionParts[1].SetParts[0].ItemHolders[0].FullPoints = 5;
             return paper;
         }
 

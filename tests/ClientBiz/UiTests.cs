@@ -88,7 +88,7 @@ namespace Tests.ClientBiz
                 var shown = (DynamicTypeDescriptor)grid.SelectedObject;
                 Assert.DoesNotContain(shown.Properties, x => x.Name == "FileOperationType");
                 Assert.Equal(1, shown.Properties.Single(x => x.Name == "ViewSeq").GetValue(engine.Paper.Interactions["X1"]));
-                Assert.Equal(typeof(DynamicTypeDescriptor), shown.Properties.Single(x => x.Name == "Internal").PropertyType);
+                Assert.Equal(typeof(DynamicTypeDescriptor), shown.Properties.Single(x => x.Name == "Internal" && x.Category == "交互").PropertyType);
 
                 // The timer window hands the selected timer to the paper window, as DevContoller joins them.
                 timers.TimerSelectedEvent += (s, e) => { var t = (Tuple<string, object>)s; info.ShowObjProperty(t.Item2, t.Item1); };

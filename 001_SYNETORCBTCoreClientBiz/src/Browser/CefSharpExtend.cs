@@ -23,9 +23,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Browser
 				{
 					if (!res.IsFaulted)
 					{
-						// Yields the script result, the string "null" for a null result, or the
-						// error message. A faulted task leaves the result null.
-						result = res.Result.Success ? (res.Result.Result ?? "null") : res.Result.Message;
+						// Yields the script result, null when there is none. A failed script throws
+						// its message. A faulted task leaves the result null.
+						if (!res.Result.Success) throw new System.Exception(res.Result.Message);
+						result = res.Result.Result;
 					}
 				});
 			return result;

@@ -810,7 +810,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                             string path = Path.Combine(tempPath, subPath);
                             FileUtils.EnsureDirectoryExists(path);
                             resource.ExtractToPath(path, MaterialExtractOption.RemoveCandidateReply, null, null);
-                            if (SignMaterialFile)
+                            if (SignMaterialFile && signFileFlag)
                             {
                                 var files = Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories);
                                 foreach (var file in files)

@@ -55,7 +55,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
         /// </summary>
         public decimal FullPoints
         {
-            get { return _item.FullPoints; }
+            get { return RedefFullPoints ?? _item.FullPoints; }
         }
         /// <summary>
         /// 题目里交互的数量

@@ -235,8 +235,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 			}
 
 			if (this.Pages == null) this.Pages = new List<PaperPage>();
-			// Cleared so a repeated call rebuilds the page list instead of appending to it.
+			// Cleared, with the items' and sections' page lists, so a repeated call rebuilds them
+			// instead of appending to them.
 			this.Pages.Clear();
+			foreach (var item in this.Items.Values) item.Pages.Clear();
 			foreach (var dmPage in dmPaperTestingPage) {
 				var page = new PaperPage(dmPage, this);
 				// Null when no timer covers this page.
@@ -258,6 +260,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 			}
 
 			foreach (var ii in this.PaperParts.SelectMany(x => x.Sections)) {
+				ii.Pages.Clear();
 				ii.Pages.AddRange(ii.Items.SelectMany(x => x.Pages).Distinct());
 			}
 		}

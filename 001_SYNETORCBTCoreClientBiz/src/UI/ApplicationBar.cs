@@ -228,7 +228,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
 
             abd.rc.bottom = _Height;
             SHAppBarMessage((int)ABMsg.ABM_QUERYPOS, ref abd);
-            abd.rc.bottom = _AlwaysOnTop ? (abd.rc.top + _Height) : _MinHeight;
+            abd.rc.bottom = abd.rc.top + (_AlwaysOnTop ? _Height : _MinHeight);
             SHAppBarMessage((int)ABMsg.ABM_SETPOS, ref abd);
 
             var width = abd.rc.right - abd.rc.left;

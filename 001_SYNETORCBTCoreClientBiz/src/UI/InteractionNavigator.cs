@@ -43,6 +43,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         /// </summary>
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             if (buttons == null || buttons.Count() == 0)
             {
                 return;
@@ -74,7 +75,6 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
                     // button count.
                     if (buttons.Count() <= idx)
                     {
-                        base.OnResize(e);
                         return;
                     }
 

@@ -10,6 +10,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                flagToolTip?.Dispose();
+            }
             base.Dispose(disposing);
         }
 

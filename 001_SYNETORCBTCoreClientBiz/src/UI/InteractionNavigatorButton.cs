@@ -169,13 +169,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         /// </summary>
         private void CloseFlagText(object sender, EventArgs e)
         {
-            // Disposing the tooltip hides the note.
-            if (this.interaction.BindReply?.CheckStatus == CheckStatusEnum.Checked)
+            // Disposing the tooltip hides the note, also when the flag was cleared meanwhile.
+            if (flagToolTip != null)
             {
-                if (flagToolTip != null)
-                {
-                    flagToolTip.Dispose();
-                }
+                flagToolTip.Dispose();
             }
         }
     }

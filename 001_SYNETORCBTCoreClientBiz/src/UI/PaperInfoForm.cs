@@ -179,9 +179,9 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
                 var interaction = (SYNETOR.CBT.Core.ClientBiz.TestingPaper.Interaction)obj;
                 dtd.RemoveProperty("FileOperationType");
                 dtd = dtd.FromComponent(obj, "交互");
-                // A directly selected interaction has the path "/Interaction". Only interactions
-                // reached beneath a Paper path get their Item and SubItem added.
-                if (refPath.StartsWith("/Paper"))
+                // A directly selected interaction, with the path "/Interaction", gets its Item and
+                // SubItem added.
+                if (refPath == "/Interaction")
                 {
                     DisplayAddObj(dtd, interaction.Item, $"{refPath}/Interaction/Item", "试题");
                     DisplayAddObj(dtd, interaction.SubItem, $"{refPath}/Interaction/SubItem", "子题");

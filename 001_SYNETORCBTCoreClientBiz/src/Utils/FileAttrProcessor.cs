@@ -14,7 +14,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
             DirectoryInfo dirInfo = new System.IO.DirectoryInfo(rootDir);
             foreach (FileSystemInfo info in dirInfo.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
             {
-                var str = string.Format("{0}:{1}", info.FullName.Substring(dirInfo.FullName.Length + 1), ((int)info.Attributes).ToString());
+                var str = string.Format("{0}:{1}", info.FullName.Substring(dirInfo.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1), ((int)info.Attributes).ToString());
                 sb.AppendLine(encryptFlag ? SettingEncryptor.Encrypt(str) : str);
             }
             FileUtils.EnsureDirectoryExists(Path.GetDirectoryName(saveFile));
