@@ -60,7 +60,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             {
                 // The end marker, in any letter case as in the presence check above, is swapped for
                 // a placeholder before splitting; each piece then holds text up to one end marker.
-                string[] strAry = Regex.Replace(AnalyticalContent, Regex.Escape(MarkEnd), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
                 List<string> ListStrAry = new List<string>();
                 for (int i = 0; i < strAry.Count(); i++)
                 {
@@ -71,7 +71,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         // Everything before the first start marker in this piece is dropped, so
                         // only the text between a start marker and the next end marker survives.
                         str = str.Substring(flag, str.Length - flag);
-                        str = Regex.Replace(str, Regex.Escape(MarkStart), "", RegexOptions.IgnoreCase);
+                        str = ReplaceMark(str, MarkStart, "");
                         StringBuilder sbStr = new StringBuilder(str);
                         // Formatting runs before comment removal, and each call advances WhileNum,
                         // so the shared mark dictionaries fill in the order fragments are
@@ -148,7 +148,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             }
 
             string subContent = AnalyticalContent.Substring(startIndex);
-            string[] strAry = Regex.Replace(subContent, Regex.Escape(MarkStart), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strAry = ReplaceMark(subContent, MarkStart, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strAry != null && strAry.Count() > 0)
             {
@@ -174,6 +174,14 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 }
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Replaces every copy of the marker, in any letter case, as the markers are also found.
+        /// </summary>
+        private static string ReplaceMark(string content, string mark, string replacement)
+        {
+            return Regex.Replace(content, Regex.Escape(mark), replacement, RegexOptions.IgnoreCase);
         }
 
         private Dictionary<string, string> DicDoubleMark = new Dictionary<string, string>();
@@ -349,7 +357,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 string m_Paraflag = ParaFlag;
                 try
                 {
-                    string[] strAry = Regex.Replace(AnalyticalContent, Regex.Escape(MarkEnd), "@@##%", RegexOptions.IgnoreCase).Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
                     List<string> ListStrAry = new List<string>();
 
                     for (int i = 0; i < strAry.Count(); i++)
@@ -363,7 +371,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                             // begins on the next line. A piece with no CRLF makes Substring throw,
                             // which lands in the catch below.
                             str = "~" + str.Substring(flag, str.Length - flag);
-                            str = Regex.Replace(str.Substring(str.IndexOf("\r\n")), Regex.Escape(MarkStart), "", RegexOptions.IgnoreCase);
+                            str = ReplaceMark(str.Substring(str.IndexOf("\r\n")), MarkStart, "");
                             // When a ParaFlag is given, line breaks are kept because rows below
                             // the flag are picked by ParaRow.
                             VBHandleNotes(ref str, string.IsNullOrEmpty(ParaFlag));
