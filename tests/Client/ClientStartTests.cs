@@ -46,7 +46,7 @@ namespace Tests.Client
             return done();
         }
 
-        // C12 through the start: one automation case logs in, starts, answers from the server's reply samples, walks the
+        // Through the start: one automation case logs in, starts, answers from the server's reply samples, walks the
         // questions, commits and exits; the server then holds the committed session and the marked replies.
         [Fact]
         public void AutomationCase_RunsThroughTheClient()
@@ -76,7 +76,7 @@ namespace Tests.Client
             }
         }
 
-        // C17 and C10 through the start: the programs App.config lists (here the file server's rsync) are reported to the
+        // Through the start: the programs App.config lists (here the file server's rsync) are reported to the
         // server while testing; the server's forced commit commits the test and ends the client.
         [Fact]
         public void MonitoredProgramsReported_AndForcedCommitEndsTheClient()
@@ -98,7 +98,7 @@ namespace Tests.Client
             }
         }
 
-        // C15 through the start: with the server's TestingEnvDetModeOption on, a screen below App.config's minimum shows its
+        // Through the start: with the server's TestingEnvDetModeOption on, a screen below App.config's minimum shows its
         // message (answered with Enter) and ends the client before login.
         [Fact]
         public void EnvironmentCheckFailureEndsTheClientBeforeLogin()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests.ClientBiz
 {
-    /// <summary>C7 navigator and C13 developer windows.</summary>
+    /// <summary>The navigator and the developer windows.</summary>
     public class UiTests : IDisposable
     {
         private readonly ClientKit kit = new ClientKit();

@@ -12,7 +12,7 @@ namespace Tests.ClientBiz
         private readonly ClientKit kit = new ClientKit();
         public void Dispose() { kit.Dispose(); }
 
-        // C6/C7: file attributes of the candidate folder saved with the upload and restored on resume.
+        // File attributes of the candidate folder saved with the upload and restored on resume.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -35,7 +35,7 @@ namespace Tests.ClientBiz
             Assert.True(File.GetAttributes(file).HasFlag(FileAttributes.ReadOnly));
         }
 
-        // C5: the check code keeps the last eight digits of the weighted sum.
+        // The check code keeps the last eight digits of the weighted sum.
         [Theory]
         [InlineData("12", "999990", "14000072")]
         [InlineData("123", "1", "53111092")]
@@ -44,7 +44,7 @@ namespace Tests.ClientBiz
             Assert.Equal(expected, new LoginEngine(null, null, null, null).GenerateCheckCode(testCode, centerCode));
         }
 
-        // C12: the first case runs now, the rest on the next start; Alt+F9 stops the chain.
+        // The first case runs now, the rest on the next start; Alt+F9 stops the chain.
         [Fact]
         public void AutomationTestManager_TakesTheFirstCaseAndKeepsTheRest()
         {

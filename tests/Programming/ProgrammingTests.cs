@@ -30,7 +30,7 @@ namespace Tests.Programming
             return "int main() {\r\n//*****found*****\r\n" + line + "\r\n/**********end**********/\r\n}\r\n";
         }
 
-        // P1: the parser is chosen by subject (ignoring case) and type; the quest keeps code, subject and file.
+        // The parser is chosen by subject (ignoring case) and type; the quest keeps code, subject and file.
         [Theory]
         [InlineData("C", "ProgText", typeof(ProgTextFindParamOfC))]
         [InlineData("cplus2", "ProgText", typeof(ProgTextFindParamOfCPlus2))]
@@ -41,7 +41,7 @@ namespace Tests.Programming
         [InlineData("Java", "ProgCompile", typeof(ProgCompileScoringFindParam))]
         [InlineData("VB", "ProgOutput", typeof(ProgOutputScoringFindParam))]
         [InlineData("Java", "ProgCompileOutput", typeof(ProgCompileOutputScoringOfJavaFindParam))]
-        public void P1_ParseChoosesFindParamBySubjectAndType(string subject, string type, Type expected)
+        public void ParseChoosesFindParamBySubjectAndType(string subject, string type, Type expected)
         {
             var quest = Parse(subject, "a.txt", Pt(type, "Seq='1'", "x"));
             Assert.IsType<QuestOfCLang>(quest);
@@ -54,19 +54,19 @@ namespace Tests.Programming
         [InlineData("VB", "ProgCompile")]
         [InlineData("C", "ProgCompileOutput")]
         [InlineData("C", "Drawing")]
-        public void P1_UnsupportedTypeThrows(string subject, string type)
+        public void UnsupportedTypeThrows(string subject, string type)
         {
             var ex = Assert.Throws<IllegalMarkParamException>(() => Parse(subject, "a.c", Pt(type, "", "x")));
             Assert.Contains(type, ex.Msg);
         }
 
         [Fact]
-        public void P1_ScorePointWithoutRuleAbortsQuestion()
+        public void ScorePointWithoutRuleAbortsQuestion()
         {
             Assert.Throws<IllegalMarkParamException>(() => Parse("C", "a.c", Pt("ProgText", Text, "x"), "<P ProgType='Drawing'/>"));
         }
 
-        // P2: code between found markers, comments removed, spacing normalised, literals kept, zeros trimmed, C++ made C-like.
+        // Code between found markers, comments removed, spacing normalised, literals kept, zeros trimmed, C++ made C-like.
         [Theory]
         [InlineData("C", "  x = 2.50 ;  /* half */", "x=2.5;")]
         [InlineData("C", "printf( \"a  b\" , f( a , b ) ) ; // out", "printf(\"a  b\",f(a,b));")]
@@ -81,7 +81,7 @@ namespace Tests.Programming
         [InlineData("C", "x = 2.50 .", "x=2.5.")]
         [InlineData("C", "f(\"1\",\"2\",\"3\",\"4\",\"5\",\"6\",\"7\",\"8\",\"9\",\"10\",\"11\");" + Next + "a;" + Next + "b;" + Next + "c;" + Next + "d;"
             + Next + "e;" + Next + "f;" + Next + "g;" + Next + "h;" + Next + "i;" + Next + "g(\"x\");", "f(\"1\",\"2\",\"3\",\"4\",\"5\",\"6\",\"7\",\"8\",\"9\",\"10\",\"11\");")]
-        public void P2_ProgramTextIsNormalised(string subject, string line, string expected, string findParams = Text)
+        public void ProgramTextIsNormalised(string subject, string line, string expected, string findParams = Text)
         {
             var r = kit.Score(subject, "prog.src", CSource(line), Pt("ProgText", findParams, expected)).Single();
             Assert.Equal(expected, r.KsAnswerText);
@@ -92,7 +92,7 @@ namespace Tests.Programming
         [InlineData("BeginFlag='/*none*/' EndFlag='/**********end**********/' Seq='1'", "找不到指定的开始标记或结束标记")]
         [InlineData("BeginFlag='/**********found**********/' EndFlag='/**********end**********/' Seq='2'", "不在解析后范围之内")]
         [InlineData("BeginFlag='' Seq='1'", "不能为空")]
-        public void P2_MarkerErrorsFailOnlyThatPoint(string findParams, string message)
+        public void MarkerErrorsFailOnlyThatPoint(string findParams, string message)
         {
             var rs = kit.Score("C", "p.c", CSource("x=1;"), Pt("ProgText", findParams, "x=1;"), Pt("ProgText", Text, "x=1;"));
             Assert.False(rs[0].Passed);
@@ -106,7 +106,7 @@ namespace Tests.Programming
             + "      End\r\n   End\r\n   Begin VB.TextBox Text1 \r\n      Height = 300\r\n      Left = 100\r\n      Top = 2500\r\n      Width = 1000\r\n   End\r\nEnd\r\n"
             + "Private Sub Command1_Click()\r\n  ' comment\r\n  Dim s As String\r\n  If s = \"\" Then\r\n    s = \"x\" ' set\r\n  End If\r\nEnd Sub\r\n";
 
-        // P3: each VB check, chosen by PropKey (empty: code between markers).
+        // Each VB check, chosen by PropKey (empty: code between markers).
         [Theory]
         [InlineData("BeginFlag='Private Sub Command1_Click()' EndFlag='End Sub' Seq='1'", "Dim s As String If s = \"\" Then s = \"x\" End If")]
         [InlineData("BeginFlag='Private Sub Command1_Click()' EndFlag='End Sub' Seq='1' ParaFlag='If s' ParaRow='1'", "s = \"x\"")]
@@ -128,7 +128,7 @@ namespace Tests.Programming
         [InlineData("PropKey='FileCompare' SysStdFile='std.frm' MatchType='97'", "True")]
         [InlineData("PropKey='FileCompare' SysStdFile='std.frm'", "False")]
         [InlineData("PropKey='FileCompare' SysStdFile='same.frm'", "True")]
-        public void P3_VisualBasicChecks(string findParams, string expected)
+        public void VisualBasicChecks(string findParams, string expected)
         {
             kit.Write("std.frm", Form.ToLower());
             kit.Write("same.frm", Form);
@@ -138,7 +138,7 @@ namespace Tests.Programming
         }
 
         [Fact]
-        public void P3_VisualBasicUnclosedQuoteIsOneLiteral()
+        public void VisualBasicUnclosedQuoteIsOneLiteral()
         {
             var marks = new Dictionary<string, string>();
             string handled = HandleFormat.HandleVBStringFormat("s = \"a  b", ref marks, 1);
@@ -146,16 +146,16 @@ namespace Tests.Programming
         }
 
         [Fact]
-        public void P3_UnknownVisualBasicCheckFails()
+        public void UnknownVisualBasicCheckFails()
         {
             var r = kit.Score("VB", "Form1.frm", Form, Pt("ProgText", "PropKey='Colour'", "x")).Single();
             Assert.False(r.Passed);
             Assert.Contains("Colour", r.Description);
         }
 
-        // P4: web page text between markers, read in the given encoding.
+        // Web page text between markers, read in the given encoding.
         [Fact]
-        public void P4_WebTextReadInEncoding()
+        public void WebTextReadInEncoding()
         {
             File.WriteAllText(Path.Combine(kit.Dir, "index.htm"), "<body>\r\n<!--begin-->\r\n<p title=\"a  b\">你好  世界</p> <!-- note -->\r\n<!--end-->\r\n</body>", Encoding.GetEncoding("gb2312"));
             var quest = Parse("Web", "index.htm", Pt("ProgText", "BeginFlag='&lt;!--begin--&gt;' EndFlag='&lt;!--end--&gt;' Seq='1' FileEncoding='gb2312'", "<p title=\"a  b\">你好 世界</p>"));
@@ -163,7 +163,7 @@ namespace Tests.Programming
             Assert.True(r.Passed, r.Description);
         }
 
-        // P5: program output against a standard file.
+        // Program output against a standard file.
         [Theory]
         [InlineData("CompareType='0' CompareValueType='0'", "3\r\n6\r\n9", "true")]
         [InlineData("CompareType='0' CompareValueType='0'", "3\r\n7\r\n9", "false")]
@@ -178,7 +178,7 @@ namespace Tests.Programming
         [InlineData("CompareType='2' Row='5'", "3", "5行不存在")]
         [InlineData("CompareType='2' Row='3' Find='9'", "3\r\n6\r\n9 9", "True")]
         [InlineData("CompareType='0' CompareValueType='0'", null, "false")]
-        public void P5_OutputComparedWithStandardFile(string findParams, string output, string expected)
+        public void OutputComparedWithStandardFile(string findParams, string output, string expected)
         {
             kit.Write("std.txt", "3\r\n6\r\n9");
             if (output != null) kit.Write("out.txt", output);
@@ -187,7 +187,7 @@ namespace Tests.Programming
             Assert.True(r.Passed, r.Description);
         }
 
-        // P6: compile checks run the configured compiler; Java compile and run, its output against a standard file.
+        // Compile checks run the configured compiler; Java compile and run, its output against a standard file.
         private const string Run = "CompilerExe='javac' JavaClassFileName='Hello.java' SysStdFile='std.txt' CompareType='0'";
         [Theory]
         [InlineData("C", "ProgCompile", "CompilerExe='gcc' CompileOptions='-o p'", "p.c", "int main(){return 0;}", "true")]
@@ -198,7 +198,7 @@ namespace Tests.Programming
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){System.out.println(\"Hello 5\");}}", "false")]
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{", "false")]
         [InlineData("Java", "ProgCompileOutput", Run, "Hello.java", "class Hello{public static void main(String[] a){while(true);}}", "false")]
-        public void P6_CompileWithConfiguredCompiler(string subject, string type, string findParams, string file, string source, string expected)
+        public void CompileWithConfiguredCompiler(string subject, string type, string findParams, string file, string source, string expected)
         {
             kit.Write("std.txt", "Hello 55");
             var r = kit.Score(subject, file, source, Pt(type, findParams, expected)).Single();
@@ -206,7 +206,7 @@ namespace Tests.Programming
             Assert.Equal(expected, r.KsAnswerText);
         }
 
-        // P7: standard answers with templates.
+        // Standard answers with templates.
         [Theory]
         [InlineData("#{+i~1}!;", "", "i = i + 1 ;", true)]
         [InlineData("#{+i~1}!;", "", "++ i ;", true)]
@@ -217,7 +217,7 @@ namespace Tests.Programming
         [InlineData("z=[5,6];", "1", "z = 7 ;", false)]
         [InlineData("main(String[] args)", "1", "main(String[] args)", false)]
         [InlineData("p(\"#{}!\");", "", "p(\"#{}!\");", true)]
-        public void P7_TemplatesExpandStandardAnswers(string value, string valType, string line, bool passed)
+        public void TemplatesExpandStandardAnswers(string value, string valType, string line, bool passed)
         {
             string point = "<P ProgType='ProgText'><MarkRuleGroup><FindParams " + Text + "/><StdAnswer AnsType='1'><Value ValType='"
                 + valType + "'>" + value + "</Value></StdAnswer></MarkRuleGroup></P>";
@@ -226,9 +226,9 @@ namespace Tests.Programming
             Assert.Equal(2, rs.Count);
         }
 
-        // P8: the helpers ProgrammingScoreUtils offers callers.
+        // The helpers ProgrammingScoreUtils offers callers.
         [Fact]
-        public void P8_ScoreUtilsHelpers()
+        public void ScoreUtilsHelpers()
         {
             var sb = new StringBuilder();
             ProgrammingScoreUtils.JoinToString(sb, 3.14159);

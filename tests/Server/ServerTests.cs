@@ -31,7 +31,7 @@ namespace Tests.Server
         public ServerTests() { kit = new ServerKit(d => Docx(Path.Combine(d, "papers", "PAPER-C-01", "resources", "RES-03", "说明.docx"))); }
         public void Dispose() { kit.Dispose(); }
 
-        // C1/C2: the start's server checks, the version requirement and a newer client downloaded from the server.
+        // The start's server checks, the version requirement and a newer client downloaded from the server.
         [Fact]
         public void ServerChecks_AndNewerClientDownload()
         {
@@ -63,7 +63,7 @@ namespace Tests.Server
             Assert.ThrowsAny<Exception>(() => setting.CheckFileServer(c.GetInstance<ClientPathDefine>().FileClientRsyncPath));
         }
 
-        // C4: login by test code: candidate and photo, a login session with this computer's details, heartbeats.
+        // Login by test code: candidate and photo, a login session with this computer's details, heartbeats.
         [Fact]
         public void Login_OpensALoginSessionKeptAliveByHeartbeats()
         {
@@ -83,7 +83,7 @@ namespace Tests.Server
             Assert.True(DateTime.Now - record.LastSignal < TimeSpan.FromMinutes(1));
         }
 
-        // C5: a second login is refused while the first holds the session; the invigilator's passwords choose resume or
+        // A second login is refused while the first holds the session; the invigilator's passwords choose resume or
         // restart; once the first goes silent the server authorizes a restart, or a resume when the test has begun.
         [Fact]
         public void SecondLogin_ByAuthorizationOrPassword()
@@ -112,7 +112,7 @@ namespace Tests.Server
             Assert.Equal("21098078", login.GenerateCheckCode(ServerKit.Code, login.CandidateTest.TestCenter));
         }
 
-        // C6: a new test's folder (materials extracted and signed, TestSession.cfg) goes to the file server; a resumed
+        // A new test's folder (materials extracted and signed, TestSession.cfg) goes to the file server; a resumed
         // test on another machine gets it back with its file attributes, the saved replies and the used time; a resume
         // with another paper refers to the old one.
         [Fact]
@@ -148,7 +148,7 @@ namespace Tests.Server
             Assert.Equal(new object[] { old, 0, a.TestSession.UsedTimeLength }, new object[] { reselected.TestPaper.ReferTestPaper, reselected.TestPaper.Replys.Count, reselected.UsedTimeLength });
         }
 
-        // C7: replies, page times and used time reach the server while testing.
+        // Replies, page times and used time reach the server while testing.
         [Fact]
         public void Testing_CommitsRepliesPageTimesAndUsedTime()
         {
@@ -171,7 +171,7 @@ namespace Tests.Server
             Assert.Equal(engine.TestSession.UsedTimeLength, kit.State.Sessions[engine.TestSession.LoginToken].UsedTimeLength);
         }
 
-        // C8: time added by the invigilator goes to the server; time added on the server arrives by push.
+        // Time added by the invigilator goes to the server; time added on the server arrives by push.
         [Fact]
         public void AddedTime_FromTheInvigilatorAndTheServer()
         {
@@ -186,7 +186,7 @@ namespace Tests.Server
             Assert.Equal(30 * 60 + 420, engine.TestClock.TotalLength);
         }
 
-        // C9: the seat number by the server's mode.
+        // The seat number by the server's mode.
         [Fact]
         public void SeatNumber_FollowsTheServersMode()
         {
@@ -208,7 +208,7 @@ namespace Tests.Server
             Assert.Equal("2", kit.State.SeatsByMac[WinHost.GetMAC()]);
         }
 
-        // C12 and C10: auto replies from the server's samples, marked locally on commit (rules and programming
+        // Auto replies from the server's samples, marked locally on commit (rules and programming
         // questions) as the samples expect, uploaded, and the session closed.
         [Fact]
         public void AutoReplies_MarkedOnCommit_AndTheSessionClosed()
@@ -228,7 +228,7 @@ namespace Tests.Server
             Assert.Equal(engine.Paper.CalculateFullScore(), kit.State.FullScores[token]);
         }
 
-        // C10: a marking error (here a damaged scoring resource) leaves the session open until it is closed with that status.
+        // A marking error (here a damaged scoring resource) leaves the session open until it is closed with that status.
         [Fact]
         public void CommitTest_MarkErrorClosesTheSessionWithThatStatus()
         {
@@ -253,7 +253,7 @@ namespace Tests.Server
             }
         }
 
-        // C11: a question's material restored to a temporary folder; the question of a file-operation type found.
+        // A question's material restored to a temporary folder; the question of a file-operation type found.
         [Fact]
         public void RestoreMaterial_AndFindTheProgrammingQuestion()
         {
