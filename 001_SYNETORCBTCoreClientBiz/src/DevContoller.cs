@@ -74,7 +74,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
         private void ShowClientData()
         {
 
-            var r = System.Windows.Forms.Screen.GetWorkingArea(System.Drawing.Point.Empty);
+            var workingArea = System.Windows.Forms.Screen.GetWorkingArea(System.Drawing.Point.Empty);
             var timerMngHeight = 300;
 
             if (paperInfoForm == null || paperInfoForm.IsDisposed)
@@ -82,8 +82,8 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 paperInfoForm = new PaperInfoForm(testEngine);
                 paperInfoForm.Execute();
                
-                paperInfoForm.Location = new System.Drawing.Point(r.X, r.Y);
-                paperInfoForm.Height = r.Height;
+                paperInfoForm.Location = new System.Drawing.Point(workingArea.X, workingArea.Y);
+                paperInfoForm.Height = workingArea.Height;
             }
 
             if (timerMngForm == null || timerMngForm.IsDisposed)
@@ -96,7 +96,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
                     paperInfoForm.ShowObjProperty(t.Item2, t.Item1);
                 };
 
-                timerMngForm.Width = r.Width - paperInfoForm.Width - paperInfoForm.Location.X;
+                timerMngForm.Width = workingArea.Width - paperInfoForm.Width - paperInfoForm.Location.X;
                 timerMngForm.Height = timerMngHeight;
                 timerMngForm.Location = new System.Drawing.Point(paperInfoForm.Width + paperInfoForm.Location.X, paperInfoForm.Height + paperInfoForm.Location.Y - timerMngHeight);
 

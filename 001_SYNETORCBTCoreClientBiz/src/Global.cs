@@ -185,7 +185,7 @@ namespace SYNETOR.CBT.Core.ClientBiz
                 System.Windows.Forms.Application.Exit();
             }
             else if (ex != null)
-                TCMessageBox.Exception((System.Exception)ex, "Application_UnhandledException");
+                TCMessageBox.Exception(ex, "Application_UnhandledException");
             else
                 TCMessageBox.Error(string.Format("Application UnhandledError:{0}", e), "Application_UnhandledException");
         }

@@ -160,19 +160,19 @@ namespace SYNETOR.CBT.Core.ClientBiz
         public string GenerateCheckCode(string testCode, string testCenterCode)
         {
             int len = 8;
-            int num = Math.Abs(int.Parse("999999") - int.Parse(testCenterCode));
-            string num2 = string.Format("{0:D6}", num);
-            string str = testCode + num2;
+            int complement = Math.Abs(int.Parse("999999") - int.Parse(testCenterCode));
+            string complementText = string.Format("{0:D6}", complement);
+            string digits = testCode + complementText;
 
             long result = 0;
-            for (int i = 0; i < str.Length; i++)
+            for (int i = 0; i < digits.Length; i++)
             {
                 int index = i + 1;
-                result += (Convert.ToInt64(str[i].ToString()) * Convert.ToInt64(Math.Pow(10, (str.Length - index))) * index);
+                result += (Convert.ToInt64(digits[i].ToString()) * Convert.ToInt64(Math.Pow(10, (digits.Length - index))) * index);
             }
 
-            string str2 = Convert.ToString(result);
-            return str2.Substring(str2.Length > len ? str2.Length - len : 0, str2.Length > len ? len : str2.Length);
+            string resultText = Convert.ToString(result);
+            return resultText.Substring(resultText.Length > len ? resultText.Length - len : 0, resultText.Length > len ? len : resultText.Length);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.AutomationTest
 			int maxPageSeq)
 		{
 			// Counts random steps. The default limit of 0 skips the random phase entirely.
-			var skipRamdomIntercation_Count = 0;
+			var randomStepCount = 0;
 			for (int i = minInteractionViewSeq; i <= maxInteractionViewSeq; i++)
 			{
 				// Next is the stop flag. DoEvents gives the UI a chance to clear it between steps.
@@ -51,11 +51,11 @@ namespace SYNETOR.CBT.Core.ClientBiz.AutomationTest
 				Application.DoEvents();
 				testEngine.GoToInteraction(i);
 			}
-			while (skipRamdomIntercation_Count < this.SkipRamdomIntercation_Count)
+			while (randomStepCount < this.SkipRamdomIntercation_Count)
 			{
 				if (!Next)
 					break;
-				skipRamdomIntercation_Count++;
+				randomStepCount++;
 
 				//防止考生快速切题
 				Thread.Sleep(SkipIntercation_Interval);

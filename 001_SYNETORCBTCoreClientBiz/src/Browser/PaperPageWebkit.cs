@@ -42,20 +42,20 @@ namespace SYNETOR.CBT.Core.ClientBiz.Browser
         {
             this.InitializeComponent();
             this.InitializeComponentEx();
-            string lPageTimeOutConfig = null;
+            string configValue = null;
 
-            lPageTimeOutConfig = ConfigurationManager.AppSettings[
+            configValue = ConfigurationManager.AppSettings[
                 String.Format("{0}.{1}", "PaperPageWebkit", "LoadPageTimeOut")];
-            if (!String.IsNullOrEmpty(lPageTimeOutConfig))
+            if (!String.IsNullOrEmpty(configValue))
             {
-                this.LoadPageTimeOut = Convert.ToInt32(lPageTimeOutConfig);
+                this.LoadPageTimeOut = Convert.ToInt32(configValue);
             }
 
-            lPageTimeOutConfig = ConfigurationManager.AppSettings[
+            configValue = ConfigurationManager.AppSettings[
                 String.Format("{0}.{1}", "PaperPageWebkit", "LoadPageRetryTime")];
-            if (!String.IsNullOrEmpty(lPageTimeOutConfig))
+            if (!String.IsNullOrEmpty(configValue))
             {
-                this.LoadPageRetryTime = Convert.ToInt32(lPageTimeOutConfig);
+                this.LoadPageRetryTime = Convert.ToInt32(configValue);
             }
         }
 
@@ -228,11 +228,11 @@ namespace SYNETOR.CBT.Core.ClientBiz.Browser
 
             foreach (Interaction iItem in this.currentPage.Interactions)
             {
-                var obj = await this.wb.EvaluateScript("getInteractionReplyContent", iItem.Sid);
-                String replyText = Convert.ToString(obj);
+                var replyContent = await this.wb.EvaluateScript("getInteractionReplyContent", iItem.Sid);
+                String replyText = Convert.ToString(replyContent);
 
-                var obj2 = await this.wb.EvaluateScript("getInteractionFlagText", iItem.Sid);
-                String checkText = Convert.ToString(obj2);
+                var flagText = await this.wb.EvaluateScript("getInteractionFlagText", iItem.Sid);
+                String checkText = Convert.ToString(flagText);
 
                 var flagState = await this.wb.EvaluateScript("getInteractionFlagState", iItem.Sid);
                 var flagStateValue=0;
@@ -248,7 +248,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Browser
                 {
                     throw new System.Exception(String.Format("未取到页面标识：{0}", iItem.Sid));
                 }
-                var checkStatus = (CheckStatusEnum)Convert.ToInt32(flagStateValue);
+                var checkStatus = (CheckStatusEnum)flagStateValue;
 
                 if (iItem.InteractionType == QB.DomainModel.Entity.InteractionType.FileOperation)
                 {

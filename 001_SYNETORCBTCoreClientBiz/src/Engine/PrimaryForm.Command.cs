@@ -148,8 +148,8 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
         {
             // The view sync timer is paused while the browser is queried and restarted only if it
             // was running. If stopping fails, the error is rethrown and the timer stays stopped.
-            bool flag = SyncReplyFromViewTimer.IsRunning;
-            if (flag)
+            bool wasRunning = SyncReplyFromViewTimer.IsRunning;
+            if (wasRunning)
             {
                 Exception ex = SyncReplyFromViewTimer.Stop(false);
                 if (ex != null) throw ex;
@@ -163,7 +163,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                 ChangeCurrentInteraction(focusedInteraction);
             }
 
-            if (flag) SyncReplyFromViewTimer.Start();
+            if (wasRunning) SyncReplyFromViewTimer.Start();
         }
 
         /// <summary>
@@ -419,8 +419,8 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                 x.SetReply(null, ReplyStatusEnum.NullReply, CheckStatusEnum.Valid, null);
             }
 
-            var newReplys = GetNeedCommitInteractions();
-            var newReplyInteractions = newReplys.Select(x => Paper.Interactions[x]);
+            var newReplySids = GetNeedCommitInteractions();
+            var newReplyInteractions = newReplySids.Select(x => Paper.Interactions[x]);
             // After the loop above every interaction has a BindReply, so this filter keeps all
             // selected Sids.
             var replyEntities = newReplyInteractions.Where(x => x.BindReply != null)
@@ -526,10 +526,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
         private IEnumerable<String> GetNeedCommitInteractions()
         {
             //做过的且上次提交后修改过的重新提交。
-            HashSet<string> commited = new HashSet<string>();
+            HashSet<string> needCommitSids = new HashSet<string>();
             foreach(var x in CommitCandidateReplyTimer.GetNeedCommitReplys().Select(x=>x.Key))
             {
-                commited.Add(x);
+                needCommitSids.Add(x);
             }
 
             //闭卷的时候，需要提交所有试题的作答
@@ -541,7 +541,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                     {
                         if(x.MarkStandard!= null&& x.MarkStandard.MarkStandardType!= MarkStandardType.AutoCompare)
                         {
-                            commited.Add(x.Sid);
+                            needCommitSids.Add(x.Sid);
                         }
                     }
                 }
@@ -552,11 +552,11 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
             {
                 foreach(var x in this.Paper.Interactions.Select(x=>x.Value).Where(x => x.InteractionType== InteractionType.FileOperation))
                 {
-                    commited.Add(x.Sid);
+                    needCommitSids.Add(x.Sid);
                 }
             }
 
-            return commited;
+            return needCommitSids;
         }
 
         #region 

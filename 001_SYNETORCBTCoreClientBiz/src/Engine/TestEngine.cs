@@ -429,10 +429,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
             if (TestSessionCreateMode == TestSessionCreateMode.New)
             {
                 log.Debug("TestSessionCreateMode.New");
-                RsyncResult red = RsyncClient.Upload(-1, null, null, " -avq --delete --force  --exclude=*.ncb ");
-                if (red.IsError() && log.IsWarnEnabled)
+                RsyncResult uploadResult = RsyncClient.Upload(-1, null, null, " -avq --delete --force  --exclude=*.ncb ");
+                if (uploadResult.IsError() && log.IsWarnEnabled)
                 {
-                    log.Warn("启动考试作答时，上传考生文件夹失败，错误代码:" + string.Format("{0},错误信息:{1} ", red.ErrorCode, red.Message));
+                    log.Warn("启动考试作答时，上传考生文件夹失败，错误代码:" + string.Format("{0},错误信息:{1} ", uploadResult.ErrorCode, uploadResult.Message));
                 }
             }
             else
@@ -757,7 +757,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                 // The clock runs from this start, so time used before loading is subtracted: 120
                 // minutes, 300 added and 1800 used give 7200 + 300 - 1800 = 5700 seconds. Untimed
                 // papers keep their clock.
-                TestClock.TotalLength = ((int)Paper.Duration) * 60 + TestSession.AddedTimeLength - _initialUsedTimeLength;
+                TestClock.TotalLength = Paper.Duration * 60 + TestSession.AddedTimeLength - _initialUsedTimeLength;
             }
         }
 
@@ -842,10 +842,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
             // parameter when one is set. Interactions without a sample fall back to a generated
             // answer, and get none if that is null.
             var markStandards = Paper.Items.Select(x => x.Value).SelectMany(x => x.MarkStandards);
-            Dictionary<string, ReplySample> ReplySamples = null;
+            Dictionary<string, ReplySample> replySamples = null;
             _serviceInvoke.Invoke<IAutoTestService>(x =>
             {
-                ReplySamples = x.GetRandomReplySample(markStandards.Select(y => y.Sid));
+                replySamples = x.GetRandomReplySample(markStandards.Select(y => y.Sid));
             });
 
             foreach (var interaction in this.Paper.Interactions.Select(x => x.Value))
@@ -853,7 +853,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Engine
                 ReplySample replySample = null;
                 if (interaction.MarkStandard != null)
                 {
-                    ReplySamples.TryGetValue(interaction.MarkStandard.Sid, out replySample);
+                    replySamples.TryGetValue(interaction.MarkStandard.Sid, out replySample);
                 }
 
                 if (replySample != null)

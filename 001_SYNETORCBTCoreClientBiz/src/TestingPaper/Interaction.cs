@@ -258,13 +258,13 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
                 return true;
             }
             //试图提交无变化的作答数据
-            string sid = BindReply.ReplySampleSid;
-            decimal? score = BindReply.ExpectScore;
-            if (BindReply.IsSame(replyText, replyStatus, checkStatus, checkText, sid, score))
+            string replySampleSid = BindReply.ReplySampleSid;
+            decimal? expectScore = BindReply.ExpectScore;
+            if (BindReply.IsSame(replyText, replyStatus, checkStatus, checkText, replySampleSid, expectScore))
             {
                 return false;
             }
-            BindReply = CreateReply(replyText, replyStatus, checkStatus, checkText, sid, score);
+            BindReply = CreateReply(replyText, replyStatus, checkStatus, checkText, replySampleSid, expectScore);
             //作答有变化返回true
             return true;
         }

@@ -120,10 +120,10 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
         {
             // The first mark standard in MarkStandards whose InteractionSids contains the Sid
             // wins. The result is null if none does.
-            var markStandard = this.MarkStandards.SelectMany((s, i) => s.InteractionSids, (s, t) => new { markStandard = s, interactionSid = t }).FirstOrDefault(x => x.interactionSid == interactionSid);
-            if (markStandard != null)
+            var match = this.MarkStandards.SelectMany((s, i) => s.InteractionSids, (s, t) => new { markStandard = s, interactionSid = t }).FirstOrDefault(x => x.interactionSid == interactionSid);
+            if (match != null)
             {
-                return markStandard.markStandard;
+                return match.markStandard;
             }
             else
             {

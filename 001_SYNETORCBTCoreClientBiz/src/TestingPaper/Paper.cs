@@ -31,11 +31,11 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 			// Item numbers are taken before Adjust, from the first set part of each section part,
 			// so they follow that order rather than the adjusted one. A duplicate item Sid throws
 			// here.
-			var _pp = new Dictionary<string, int>();
-			int _pp_seq = 0;
+			var itemNumbers = new Dictionary<string, int>();
+			int itemNumber = 0;
 			foreach (var sp in _paper.Parts.SelectMany(x => x.SectionParts)) {
 				foreach (var ih in sp.SetParts[0].ItemHolders) {
-					_pp_seq++; _pp.Add(ih.BoundedItem.Sid, _pp_seq);
+					itemNumber++; itemNumbers.Add(ih.BoundedItem.Sid, itemNumber);
 				}
 			}
 
@@ -71,7 +71,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 			foreach (var ii in this.Items.Select(x => x.Value)) {
 				// Every item must appear in the map built above, or this throws
 				// KeyNotFoundException.
-				ii.Seq = _pp[ii.Sid];
+				ii.Seq = itemNumbers[ii.Sid];
 			}
 
 			//------项目和次级项目的序列
@@ -217,7 +217,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 		{
 			// Union drops entries that are equal in all three fields, so a file listed by both the
 			// paper and an item is written once.
-			var positiveFilePath = _paper.ResourceList.Where(x=>x.ResourceType == ResourceType.PositiveFile)
+			var positiveFiles = _paper.ResourceList.Where(x=>x.ResourceType == ResourceType.PositiveFile)
 									.Select(x=> new{SID = x.Sid,ResourceData = x.ResourceDataObj,FileExt=x.FileExt})
 									.Union(
 									this.Items.SelectMany(x=>x.Value.Internal.ResourceList).Where(x=>x.ResourceType == ResourceType.PositiveFile)
@@ -229,7 +229,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.TestingPaper
 			Directory.CreateDirectory(resourceBaseDir);
 			
             //创建文章参考文件
-			foreach (var ii in positiveFilePath) {
+			foreach (var ii in positiveFiles) {
 				// Each file is named by its Sid plus its extension.
 				ii.ResourceData.SaveDataToFile(Path.Combine(resourceBaseDir,ii.SID + ii.FileExt));
 			}

@@ -323,7 +323,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             if (m.Msg == uCallBack)//Super Interesting! -- This may be a customized event of "ABN_POSCHANGED"
             {
                 int nEvent = m.WParam.ToInt32();
-                if (nEvent == 1)
+                if (nEvent == (int)ABNotify.ABN_POSCHANGED)
                 {
                     UpdateBar();
                 }

@@ -141,12 +141,12 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         /// </summary>
         private InteractionNavigatorButton GetButton(Interaction interaction)
         {
-            var idx = interaction.ViewSeq;
-            if (idx < this.minInteractionViewSeq || idx > this.maxInteractionViewSeq)
+            var viewSeq = interaction.ViewSeq;
+            if (viewSeq < this.minInteractionViewSeq || viewSeq > this.maxInteractionViewSeq)
             {
                 return null;
             }
-            return buttons[idx - this.minInteractionViewSeq];
+            return buttons[viewSeq - this.minInteractionViewSeq];
         }
 
         private void OnReplyChanged(Interaction interaction)

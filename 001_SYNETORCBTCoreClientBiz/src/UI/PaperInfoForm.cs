@@ -27,7 +27,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         /// <summary>
         /// 定时器属性
         /// </summary>
-        private List<string> timerPorpertyNameList = new List<string>(new List<String>() { "Browser", "StateChanged", "ExceptionRaise" }.Concat(typeof(AbstractLoopActionTimer).GetProperties().Select(x => x.Name).ToList()).ToList());
+        private List<string> timerPropertyNameList = new List<string>(new List<String>() { "Browser", "StateChanged", "ExceptionRaise" }.Concat(typeof(AbstractLoopActionTimer).GetProperties().Select(x => x.Name).ToList()).ToList());
 
         /// <summary>
         /// 需要展开的对象属性列表
@@ -197,7 +197,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             }
             else if (obj.GetType().IsSubclassOf(typeof(AbstractLoopActionTimer)))
             {
-                dtd = dtd.FromComponent(obj, category, (pname) => { return timerPorpertyNameList.Contains(pname); });
+                dtd = dtd.FromComponent(obj, category, (pname) => { return timerPropertyNameList.Contains(pname); });
             }
             else
             {
@@ -252,8 +252,8 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
         private void DisplayAddObj(DynamicTypeDescriptor dtd, object addobj, string refPath, string aliases)
         {
             // addobj must not be null; GetType on a null Item or SubItem throws.
-            DynamicTypeDescriptor dtd2 = new DynamicTypeDescriptor(addobj.GetType());
-            foreach (PropertyDescriptor property in dtd2.FromComponent(addobj, aliases).Properties)
+            DynamicTypeDescriptor addDtd = new DynamicTypeDescriptor(addobj.GetType());
+            foreach (PropertyDescriptor property in addDtd.FromComponent(addobj, aliases).Properties)
             {
                 object value = property.GetValue(addobj);
                 if (value == null)
@@ -295,18 +295,18 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             refPath = $"{refPath}/{property.Name}";
             if (value is System.Collections.IEnumerable && expandRefPathList.Any(x => refPath == x))//泛型集合
             {
-                DynamicTypeDescriptor dtd2 = new DynamicTypeDescriptor(property.PropertyType);
-                dtd2.Properties.Clear();
-                var dp = dtd.CreateProperty(typeof(DynamicTypeDescriptor), new ExpandableObjectConverter(), property.Name, dtd2, property.Name, property.PropertyType.FullName, aliases);
+                DynamicTypeDescriptor listDtd = new DynamicTypeDescriptor(property.PropertyType);
+                listDtd.Properties.Clear();
+                var dp = dtd.CreateProperty(typeof(DynamicTypeDescriptor), new ExpandableObjectConverter(), property.Name, listDtd, property.Name, property.PropertyType.FullName, aliases);
                 System.Collections.IEnumerable list = (System.Collections.IEnumerable)value;
-                int index2 = 0;
+                int itemIndex = 0;
                 if (refPath.StartsWith($"/{nameof(Paper)}/{nameof(Paper.AdaptiveData)}"))
                 {
                     foreach (var item in list) //集合中的元素
                     {
                         if (item == null)
                         {
-                            dtd2.AddProperty(typeof(string), null, $"[{index2}]", "null", $"[{index2}]", "null", aliases, false, null, true);
+                            listDtd.AddProperty(typeof(string), null, $"[{itemIndex}]", "null", $"[{itemIndex}]", "null", aliases, false, null, true);
                         }
                         else
                         {
@@ -315,20 +315,20 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
                             // or string.Join throws. A key "A" with values "1" and "2" shows as
                             // "{A,[1,2]}".
                             KeyValuePair<string, List<string>> kvp = (KeyValuePair<string, List<string>>)item;
-                            dtd2.AddProperty(typeof(string), null, $"[{index2}]", $"{{{kvp.Key},[{string.Join(",", kvp.Value)}]}}", $"[{index2}]", $"{{{kvp.Key},[{string.Join(",", kvp.Value)}]}}", aliases, false, null, true);
+                            listDtd.AddProperty(typeof(string), null, $"[{itemIndex}]", $"{{{kvp.Key},[{string.Join(",", kvp.Value)}]}}", $"[{itemIndex}]", $"{{{kvp.Key},[{string.Join(",", kvp.Value)}]}}", aliases, false, null, true);
                         }
-                        index2++;
+                        itemIndex++;
                     }
                 }
                 else
                 {
                     foreach (var item in list) //集合中的元素
                     {
-                        string curItemPath = $"{refPath}/[{index2}]";
+                        string curItemPath = $"{refPath}/[{itemIndex}]";
                         // Arguments are evaluated left to right, so the name and the display name
                         // both get the current index. The increment takes effect only after the
                         // second one, and the first element is "[0]".
-                        dtd2.AddProperty(typeof(DynamicTypeDescriptor), IsBaseType(item) ? null : new ExpandableObjectConverter(), $"[{index2}]", DisplayObj(item, curItemPath), $"[{index2++}]", item?.GetType()?.FullName, aliases, false, null, true);
+                        listDtd.AddProperty(typeof(DynamicTypeDescriptor), IsBaseType(item) ? null : new ExpandableObjectConverter(), $"[{itemIndex}]", DisplayObj(item, curItemPath), $"[{itemIndex++}]", item?.GetType()?.FullName, aliases, false, null, true);
                     }
                 }
 
@@ -336,15 +336,15 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             }
             else if (value is System.Collections.ICollection && expandRefPathList.Any(x => refPath == x))//集合
             {
-                DynamicTypeDescriptor dtd2 = new DynamicTypeDescriptor(property.PropertyType);
-                dtd2.Properties.Clear();
-                var dp = dtd.CreateProperty(typeof(DynamicTypeDescriptor), new ExpandableObjectConverter(), property.Name, dtd2, property.Name, property.PropertyType.FullName, aliases);
+                DynamicTypeDescriptor listDtd = new DynamicTypeDescriptor(property.PropertyType);
+                listDtd.Properties.Clear();
+                var dp = dtd.CreateProperty(typeof(DynamicTypeDescriptor), new ExpandableObjectConverter(), property.Name, listDtd, property.Name, property.PropertyType.FullName, aliases);
                 System.Collections.ICollection list = (System.Collections.ICollection)value;
-                int index2 = 0;
+                int itemIndex = 0;
                 foreach (var item in list) //集合中的元素
                 {
-                    string curItemPath = $"{refPath}/[{index2}]";
-                    dtd2.AddProperty(typeof(DynamicTypeDescriptor), IsBaseType(item) ? null : new ExpandableObjectConverter(), $"[{index2}]", DisplayObj(item, curItemPath), $"[{index2++}]", item?.GetType()?.FullName, aliases, false, null, true);
+                    string curItemPath = $"{refPath}/[{itemIndex}]";
+                    listDtd.AddProperty(typeof(DynamicTypeDescriptor), IsBaseType(item) ? null : new ExpandableObjectConverter(), $"[{itemIndex}]", DisplayObj(item, curItemPath), $"[{itemIndex++}]", item?.GetType()?.FullName, aliases, false, null, true);
                 }
                 dtd.Properties.Insert(index, dp);
             }
@@ -355,12 +355,12 @@ namespace SYNETOR.CBT.Core.ClientBiz.UI
             }
             else if (property.PropertyType.FullName.StartsWith("System.Collections.Generic.KeyValuePair"))
             {
-                var key1Val = property.PropertyType.GetProperty("Key").GetValue(value);
-                var val1Val = property.PropertyType.GetProperty("Value").GetValue(value);
-                var key1 = dtd.CreateProperty(typeof(DynamicTypeDescriptor), IsBaseType(key1Val) ? null : new ExpandableObjectConverter(), "key", DisplayObj(key1Val, refPath), "key", key1Val?.GetType()?.FullName, aliases);
-                var val1 = dtd.CreateProperty(typeof(DynamicTypeDescriptor), IsBaseType(val1Val) ? null : new ExpandableObjectConverter(), "value", DisplayObj(val1Val, refPath), "value", val1Val?.GetType()?.FullName, aliases);
-                dtd.Properties.Insert(index, key1);
-                dtd.Properties.Insert(index + 1, val1);
+                var pairKey = property.PropertyType.GetProperty("Key").GetValue(value);
+                var pairValue = property.PropertyType.GetProperty("Value").GetValue(value);
+                var keyProperty = dtd.CreateProperty(typeof(DynamicTypeDescriptor), IsBaseType(pairKey) ? null : new ExpandableObjectConverter(), "key", DisplayObj(pairKey, refPath), "key", pairKey?.GetType()?.FullName, aliases);
+                var valueProperty = dtd.CreateProperty(typeof(DynamicTypeDescriptor), IsBaseType(pairValue) ? null : new ExpandableObjectConverter(), "value", DisplayObj(pairValue, refPath), "value", pairValue?.GetType()?.FullName, aliases);
+                dtd.Properties.Insert(index, keyProperty);
+                dtd.Properties.Insert(index + 1, valueProperty);
             }
             else
             {

@@ -14,8 +14,8 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
             DirectoryInfo dirInfo = new System.IO.DirectoryInfo(rootDir);
             foreach (FileSystemInfo info in dirInfo.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
             {
-                var str = string.Format("{0}:{1}", info.FullName.Substring(dirInfo.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1), ((int)info.Attributes).ToString());
-                sb.AppendLine(encryptFlag ? SettingEncryptor.Encrypt(str) : str);
+                var entry = string.Format("{0}:{1}", info.FullName.Substring(dirInfo.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1), ((int)info.Attributes).ToString());
+                sb.AppendLine(encryptFlag ? SettingEncryptor.Encrypt(entry) : entry);
             }
             FileUtils.EnsureDirectoryExists(Path.GetDirectoryName(saveFile));
             File.WriteAllText(saveFile, sb.ToString());
@@ -23,24 +23,24 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
 
         public static void Load(string rootDir, string saveFile)
         {
-            var dencryptFlag = false;
+            var decryptFlag = false;
             var content = File.ReadAllLines(saveFile);
             if (content.Length == 0)
                 return;
 
             if (content[0].IndexOf(":") > 0)
-                dencryptFlag = false;
+                decryptFlag = false;
             else
-                dencryptFlag = true;
+                decryptFlag = true;
 
             foreach (var line in content)
             {
-                var str = dencryptFlag ? SettingEncryptor.Decrypt(line) : line;
-                int idx = str.IndexOf(":");
-                string fileName = Path.Combine(rootDir, str.Substring(0, idx));
+                var entry = decryptFlag ? SettingEncryptor.Decrypt(line) : line;
+                int separatorIndex = entry.IndexOf(":");
+                string fileName = Path.Combine(rootDir, entry.Substring(0, separatorIndex));
                 if (File.Exists(fileName) == false && Directory.Exists(fileName) == false)
                     continue;
-                File.SetAttributes(fileName, (System.IO.FileAttributes)int.Parse(str.Substring(idx + 1)));
+                File.SetAttributes(fileName, (System.IO.FileAttributes)int.Parse(entry.Substring(separatorIndex + 1)));
             }
         }
 

@@ -52,11 +52,11 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
         {
             //磁盘剩余空间最小值
             var tFreeSpaceMin = System.Convert.ToInt64(ConfigurationManager.AppSettings["DiskDriveFreeSpaceMin"]);
-            var freeSpaceMin = new DriveInfo(diskChar).TotalFreeSpace;
-            var GfreeSpaceMin = (double)Math.Round((float)tFreeSpaceMin / 1073741824f, 3);
-            if (freeSpaceMin < tFreeSpaceMin)
+            var freeSpace = new DriveInfo(diskChar).TotalFreeSpace;
+            var freeSpaceMinGb = Math.Round((float)tFreeSpaceMin / 1073741824f, 3);
+            if (freeSpace < tFreeSpaceMin)
             {
-                throw new System.Exception(string.Format("磁盘[{0}]剩余空间未达到{1}G", diskChar, GfreeSpaceMin));
+                throw new System.Exception(string.Format("磁盘[{0}]剩余空间未达到{1}G", diskChar, freeSpaceMinGb));
             } 
         }
 
@@ -69,9 +69,9 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
             var memoryDriveSzieMin = System.Convert.ToUInt64(ConfigurationManager.AppSettings["MemoryDriveSizeMin"]);
             var memoryDriveSzie = WinMemory.GetPhysicalMemorySizeWithOS();
             //内存最小值
-            var mMemoryDriveSzieMin = (double)Math.Round((float)memoryDriveSzieMin / 1048576, 3);
+            var mMemoryDriveSzieMin = Math.Round((float)memoryDriveSzieMin / 1048576, 3);
             //内存容量
-            var mMemoryDriveSzie = (double)Math.Round((float)memoryDriveSzie / 1048576, 3);
+            var mMemoryDriveSzie = Math.Round((float)memoryDriveSzie / 1048576, 3);
 
             if (mMemoryDriveSzie < mMemoryDriveSzieMin)
             {

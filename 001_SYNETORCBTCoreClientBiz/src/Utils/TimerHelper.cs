@@ -9,7 +9,7 @@ namespace SYNETOR.CBT.Core.ClientBiz.Utils
         {
             var timer = new Timer();
             timer.Interval = interval;
-            timer.Tick += (s, eventE) =>
+            timer.Tick += (s, e) =>
             {
                 timer.Stop();
                 action();
