@@ -112,9 +112,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             {
                 if (_StrContent.IndexOf("  ") > -1)
                 {
-                    int _nFlag = _StrContent.IndexOf("  ");
-                    _StrBefore = _StrContent.Substring(0, _nFlag);
-                    _StrAfter = _StrContent.Substring(_nFlag + 1).Trim(' ');
+                    int _nDoubleSpaceIndex = _StrContent.IndexOf("  ");
+                    _StrBefore = _StrContent.Substring(0, _nDoubleSpaceIndex);
+                    _StrAfter = _StrContent.Substring(_nDoubleSpaceIndex + 1).Trim(' ');
                     _StrContent = _StrBefore + " " + _StrAfter;
                 }
                 else
@@ -127,9 +127,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             // GetWriteCollection. For example, "a = b" becomes "a=b".
             foreach (KeyValuePair<string, string> _DKV_Temp in GetWriteCollection())
             {
-                string odlValue = _DKV_Temp.Value.ToString();
-                string newValue = _DKV_Temp.Value.ToString().Trim();
-                _StrContent = _StrContent.Replace(odlValue, newValue);
+                string oldValue = _DKV_Temp.Value;
+                string newValue = _DKV_Temp.Value.Trim();
+                _StrContent = _StrContent.Replace(oldValue, newValue);
             }
 
 
@@ -218,9 +218,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             {
                 if (_StrContent.IndexOf("  ") > -1)
                 {
-                    int _nFlag = _StrContent.IndexOf("  ");
-                    _StrBefore = _StrContent.Substring(0, _nFlag);
-                    _StrAfter = _StrContent.Substring(_nFlag + 1).Trim();
+                    int _nDoubleSpaceIndex = _StrContent.IndexOf("  ");
+                    _StrBefore = _StrContent.Substring(0, _nDoubleSpaceIndex);
+                    _StrAfter = _StrContent.Substring(_nDoubleSpaceIndex + 1).Trim();
                     _StrContent = _StrBefore + " " + _StrAfter;
                 }
                 else
@@ -231,9 +231,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
             foreach (KeyValuePair<string, string> _DKV_Temp in GetWriteCollection())
             {
-                string odlValue = _DKV_Temp.Value.ToString();
-                string newValue = _DKV_Temp.Value.ToString().Trim();
-                _StrContent = _StrContent.Replace(odlValue, newValue);
+                string oldValue = _DKV_Temp.Value;
+                string newValue = _DKV_Temp.Value.Trim();
+                _StrContent = _StrContent.Replace(oldValue, newValue);
             }
 
 

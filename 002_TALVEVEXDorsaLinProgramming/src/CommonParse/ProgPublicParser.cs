@@ -39,8 +39,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             }
 
             AnalyticalContent = AnalyticalContent.Trim();
-            MarkEnd = MarkEnd.Trim().Trim();
-            MarkStart = MarkStart.Trim().Trim();
+            MarkEnd = MarkEnd.Trim();
+            MarkStart = MarkStart.Trim();
 
             #region 参数校验
 
@@ -64,13 +64,13 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 List<string> ListStrAry = new List<string>();
                 for (int i = 0; i < strAry.Count(); i++)
                 {
-                    string str = strAry[i].ToString().Trim().Replace("\t", null);
-                    int flag = str.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase);
-                    if (flag > -1)
+                    string str = strAry[i].Trim().Replace("\t", null);
+                    int markStartIndex = str.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase);
+                    if (markStartIndex > -1)
                     {
                         // Everything before the first start marker in this piece is dropped, so
                         // only the text between a start marker and the next end marker survives.
-                        str = str.Substring(flag, str.Length - flag);
+                        str = str.Substring(markStartIndex, str.Length - markStartIndex);
                         str = ReplaceMark(str, MarkStart, "");
                         StringBuilder sbStr = new StringBuilder(str);
                         // Formatting runs before comment removal, and each call advances WhileNum,
@@ -125,7 +125,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
         private string GetNoMarkEndAnalyticalPrograming(string AnalyticalContent, string MarkStart, int SEQ)
         {
             StringBuilder sbMark = new StringBuilder(string.Empty);
-            int i = 0;
+            int markIndex = 0;
             if (AnalyticalContent.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase) <= -1)
             {
                 throw new IllegalMarkParamException("开始标记", "开始标记：‘" + MarkStart + "’在解析文档中没有找到...");
@@ -138,8 +138,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             {
                 if (AnalyticalContent.IndexOf(MarkStart, startIndex, StringComparison.OrdinalIgnoreCase) > -1)
                 {
-                    i = AnalyticalContent.IndexOf(MarkStart, startIndex, StringComparison.OrdinalIgnoreCase);
-                    startIndex = i + MarkStart.Length;
+                    markIndex = AnalyticalContent.IndexOf(MarkStart, startIndex, StringComparison.OrdinalIgnoreCase);
+                    startIndex = markIndex + MarkStart.Length;
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
             if (strAry != null && strAry.Count() > 0)
             {
-                subContent = strAry[0].ToString();
+                subContent = strAry[0];
                 subContent = StrFormatting(new StringBuilder(subContent));
 
                 // With IsHasMark false, lines are kept with line breaks, and lines that hold only
@@ -323,9 +323,9 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             }
 
             AnalyticalContent = AnalyticalContent.Trim();
-            MarkEnd = MarkEnd.Trim().Trim();
-            MarkStart = MarkStart.Trim().Trim();
-            ParaFlag = ParaFlag.Trim().Trim();
+            MarkEnd = MarkEnd.Trim();
+            MarkStart = MarkStart.Trim();
+            ParaFlag = ParaFlag.Trim();
 
             #region 参数校验
 
@@ -354,7 +354,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
             if (AnalyticalContent.IndexOf(MarkEnd, StringComparison.OrdinalIgnoreCase) > -1 && AnalyticalContent.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase) > -1)
             {
-                string m_Paraflag = ParaFlag;
+                string originalParaFlag = ParaFlag;
                 try
                 {
                     string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
@@ -362,15 +362,15 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
                     for (int i = 0; i < strAry.Count(); i++)
                     {
-                        string str = strAry[i].ToString().Trim().Replace("\t", null);
-                        int flag = str.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase);
-                        if (flag > -1)
+                        string str = strAry[i].Trim().Replace("\t", null);
+                        int markStartIndex = str.IndexOf(MarkStart, StringComparison.OrdinalIgnoreCase);
+                        if (markStartIndex > -1)
                         {
                             // The tilde prefix guarantees the piece is non-empty; the following
                             // line then skips the rest of the start-marker line, so the fragment
                             // begins on the next line. A piece with no CRLF makes Substring throw,
                             // which lands in the catch below.
-                            str = "~" + str.Substring(flag, str.Length - flag);
+                            str = "~" + str.Substring(markStartIndex, str.Length - markStartIndex);
                             str = ReplaceMark(str.Substring(str.IndexOf("\r\n")), MarkStart, "");
                             // When a ParaFlag is given, line breaks are kept because rows below
                             // the flag are picked by ParaRow.
@@ -410,19 +410,19 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                                 ParaFlag = "@@##$#";
                             }
 
-                            int i = ListStrAry[SEQ].IndexOf(ParaFlag, StringComparison.OrdinalIgnoreCase);
-                            if (i != -1 || (ParaRow != 0 && ParaFlag == "|"))
+                            int paraFlagIndex = ListStrAry[SEQ].IndexOf(ParaFlag, StringComparison.OrdinalIgnoreCase);
+                            if (paraFlagIndex != -1 || (ParaRow != 0 && ParaFlag == "|"))
                             {
                                 //处理取参数
                                 string[] paraRows = ("~|" + ListStrAry[SEQ]).Split(new string[] { (ParaFlag) }, StringSplitOptions.RemoveEmptyEntries);
                                 if (paraRows.Count() >= FlagSeq + 1)
                                 {
                                     paraRows = ("~" + paraRows[FlagSeq == 0 ? 1 : FlagSeq]).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                                    int num = ParaFlag != "|" ? 0 : -1;
+                                    int rowOffset = ParaFlag != "|" ? 0 : -1;
                                     // Row 0 means the first line after the flag; with the "|" flag
                                     // the row is shifted down by one because the line holding the
                                     // flag counts as row 0.
-                                    ParaRow = ParaRow == 0 ? 1 + num : ParaRow + num;
+                                    ParaRow = ParaRow == 0 ? 1 + rowOffset : ParaRow + rowOffset;
                                     ListStrAry[SEQ] = paraRows.Count() > 0 ? paraRows[ParaRow] : "";
 
                                     if (ParaFlag == "|")
@@ -446,7 +446,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
                         return "未编写\"" + MarkStart + "..." + MarkEnd + "\"" + (ParaRow > 1 ? "下第" + (ParaRow + 1) + "行" : "") + "代码";
                     }
-                    return "未编写\"" + MarkStart + "..." + MarkEnd + "\"中'" + m_Paraflag + "'语句" + (ParaRow > 1 ? "下第" + ParaRow + "行" : "") + "代码";
+                    return "未编写\"" + MarkStart + "..." + MarkEnd + "\"中'" + originalParaFlag + "'语句" + (ParaRow > 1 ? "下第" + ParaRow + "行" : "") + "代码";
                 }
                 //===============================
                 //还原数据
@@ -559,18 +559,18 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             VBHandleNotes(ref AnalyticalContent, false);
             if (AnalyticalContent.IndexOf(CtrlName, StringComparison.OrdinalIgnoreCase) != -1)
             {
-                int j = AnalyticalContent.IndexOf(CtrlName, StringComparison.OrdinalIgnoreCase) + CtrlName.Length;
-                if (AnalyticalContent.Length > j)
+                int nameEndIndex = AnalyticalContent.IndexOf(CtrlName, StringComparison.OrdinalIgnoreCase) + CtrlName.Length;
+                if (AnalyticalContent.Length > nameEndIndex)
                 {
                     // A match only counts when followed by whitespace, so "Text1" does not match
                     // inside "Text10"; the search then restarts after the partial match.
-                    if (AnalyticalContent.Substring(j, 1).Trim() == "" || AnalyticalContent.Substring(j, 1).Trim() == "\n")
+                    if (AnalyticalContent.Substring(nameEndIndex, 1).Trim() == "" || AnalyticalContent.Substring(nameEndIndex, 1).Trim() == "\n")
                     {
                         return "True";
                     }
                     else
                     {
-                        return IsExistsControl(AnalyticalContent.Substring(j), CtrlName);
+                        return IsExistsControl(AnalyticalContent.Substring(nameEndIndex), CtrlName);
                     }
                 }
                 else
@@ -621,7 +621,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             if (!string.IsNullOrEmpty(ParentCtl.Trim()) && IsCtl1IncludeCtl2(AnalyticalContent, ParentCtl, CtrlName) != "True") return "在" + ParentCtl.Replace("  ", " ").Replace("Begin VB.", "").Trim() + "中未定义控件" + CtrlName.Replace("  ", " ").Replace("Begin VB.", "").Trim();
 
             VBHandleNotes(ref AnalyticalContent, false);
-            string m_str = "";
+            string attrValue = "";
 
 
             if (AnalyticalContent.IndexOf(CtrlName, StringComparison.OrdinalIgnoreCase) != -1)//截取控件主体
@@ -654,8 +654,8 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     // contribute a value; several matches are joined with spaces.
                     if (str.IndexOf(AttrName, StringComparison.OrdinalIgnoreCase) != -1 && (string.IsNullOrEmpty(Tag) || !str.Replace(" ", "").Replace("'", "").Replace("\"", "").IndexOf(Tag, StringComparison.OrdinalIgnoreCase).Equals(-1)))//这个小段包含需要属性并且这个属性与Text属性相同
                     {
-                        string m_str2 = str.Substring(str.IndexOf(AttrName, StringComparison.OrdinalIgnoreCase));
-                        string[] strs1 = m_str2.Split(new char[] { '\n' });
+                        string attrText = str.Substring(str.IndexOf(AttrName, StringComparison.OrdinalIgnoreCase));
+                        string[] strs1 = attrText.Split(new char[] { '\n' });
                         int p = 0;
                         // All occurrences of the attribute name on that line are removed, leaving
                         // the value after the equals sign.
@@ -665,17 +665,17 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         }
 
 
-                        m_str = m_str + " " + strs1[0].Replace("=", "").Trim().Trim(new char[] { '"' });//去掉=和前后""
+                        attrValue = attrValue + " " + strs1[0].Replace("=", "").Trim().Trim(new char[] { '"' });//去掉=和前后""
                     }
                 }
             }
             // These attributes have a default that is reported as empty rather than "not set".
-            if (m_str == "" && (AttrName.IndexOf("Caption", StringComparison.OrdinalIgnoreCase) != -1 || AttrName.IndexOf("Text", StringComparison.OrdinalIgnoreCase) != -1
+            if (attrValue == "" && (AttrName.IndexOf("Caption", StringComparison.OrdinalIgnoreCase) != -1 || AttrName.IndexOf("Text", StringComparison.OrdinalIgnoreCase) != -1
                 || AttrName.IndexOf("Interval", StringComparison.OrdinalIgnoreCase) != -1 || AttrName.IndexOf("Enabled", StringComparison.OrdinalIgnoreCase) != -1))//caption text interval enable属性的默认值
             {
                 return "";
             }
-            return m_str == "" ? "未设置该属性" : m_str.Trim(new char[] { ' ' });
+            return attrValue == "" ? "未设置该属性" : attrValue.Trim(new char[] { ' ' });
         }
 
 
@@ -715,29 +715,29 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                     subAnalyticalContent = subAnalyticalContent.Substring(0, subAnalyticalContent.LastIndexOf("\n"));
                 }
 
-                int startPointOfSubStr = 0;
+                int beginCount = 0;
                 int endPointOfsubSstr = 0;
 
                 while (subAnalyticalContent.IndexOf("Begin", endPointOfsubSstr) != -1)
                 {
                     endPointOfsubSstr = subAnalyticalContent.IndexOf("Begin", endPointOfsubSstr);
-                    startPointOfSubStr = startPointOfSubStr + 1;
+                    beginCount = beginCount + 1;
                     endPointOfsubSstr = endPointOfsubSstr + "Begin".Length;
                 }
 
-                int startPointOfSubStrEnd = 0;
+                int endCount = 0;
                 int endPointOfsubSstrEnd = 0;
                 while (subAnalyticalContent.IndexOf("End", endPointOfsubSstrEnd) != -1)
                 {
                     endPointOfsubSstrEnd = subAnalyticalContent.IndexOf("End", endPointOfsubSstrEnd);
-                    startPointOfSubStrEnd = startPointOfSubStrEnd + 1;
+                    endCount = endCount + 1;
                     endPointOfsubSstrEnd = endPointOfsubSstrEnd + "End".Length;
                 }
 
                 // Equal counts of "Begin" and "End" between the two definitions mean every control
                 // opened after the parent closed again, so the child sits directly inside it; any
                 // "End" inside another word also counts.
-                if ((startPointOfSubStr - startPointOfSubStrEnd) == 0)
+                if ((beginCount - endCount) == 0)
                 {
                     return "True";
                 }
@@ -836,24 +836,24 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             else
             {
                 FileContent = FileContent.Substring(0, index);
-                int numBEGIN = -1;
-                int numEnd = -1;
+                int beginIndex = -1;
+                int endIndex = -1;
                 // Closed Begin...End blocks before the control are removed one by one, from the
                 // last, until the nearest open Begin is found or no Begin is left.
                 do
                 {
-                    if (numBEGIN != -1 && numEnd != -1)
+                    if (beginIndex != -1 && endIndex != -1)
                     {
-                        FileContent = FileContent.Remove(numBEGIN, FileContent.Substring(numBEGIN).IndexOf("END\r\n", StringComparison.OrdinalIgnoreCase) + "END\r\n".Length);
+                        FileContent = FileContent.Remove(beginIndex, FileContent.Substring(beginIndex).IndexOf("END\r\n", StringComparison.OrdinalIgnoreCase) + "END\r\n".Length);
                     }
-                    numBEGIN = FileContent.LastIndexOf("BEGIN VB.", StringComparison.OrdinalIgnoreCase);
-                    numEnd = FileContent.LastIndexOf("END\r\n", StringComparison.OrdinalIgnoreCase);
+                    beginIndex = FileContent.LastIndexOf("BEGIN VB.", StringComparison.OrdinalIgnoreCase);
+                    endIndex = FileContent.LastIndexOf("END\r\n", StringComparison.OrdinalIgnoreCase);
                 }
-                while (numBEGIN != -1 && numBEGIN < numEnd);
+                while (beginIndex != -1 && beginIndex < endIndex);
 
-                if (numBEGIN != -1)
+                if (beginIndex != -1)
                 {
-                    FileContent = FileContent.Substring(numBEGIN).Replace("Begin VB.", "");
+                    FileContent = FileContent.Substring(beginIndex).Replace("Begin VB.", "");
                     // The parent name is the rest of the first line after "Begin VB.".
                     return FileContent.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
 

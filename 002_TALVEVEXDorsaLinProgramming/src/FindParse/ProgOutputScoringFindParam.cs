@@ -111,20 +111,17 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
 
                 int nLines = lstStdFile.Count;
                 bool result = true;
-                string strStdFileTemp = "";
                 string strKsFileTemp = "";
+                string strStdFileTemp = "";
 
-                // The names are swapped here: strStdFileTemp holds the candidate line and
-                // strKsFileTemp the reference line. Every comparison below is symmetric, so the
-                // result does not change.
                 for (int i = 0; i < nLines; i++)
                 {
-                    strStdFileTemp = lstKsFile[i].Trim();
-                    strKsFileTemp = lstStdFile[i].Trim();
+                    strKsFileTemp = lstKsFile[i].Trim();
+                    strStdFileTemp = lstStdFile[i].Trim();
 
                     // A pair of lines that are both blank after trimming is skipped, whatever the
                     // value type.
-                    if (string.IsNullOrEmpty(strStdFileTemp) && string.IsNullOrEmpty(strKsFileTemp))
+                    if (string.IsNullOrEmpty(strKsFileTemp) && string.IsNullOrEmpty(strStdFileTemp))
                     {
                         continue;
                     }
@@ -132,24 +129,24 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                     //1比较方式
                     if (CompareValueType == CommonUtils.ProgrammingScoreUtils.Compare_ValueType_Text)
                     {
-                        if (!strStdFileTemp.Equals(strKsFileTemp))
+                        if (!strKsFileTemp.Equals(strStdFileTemp))
                         {
                             result = false;
                         }
                     }
                     else if (CompareValueType == CommonUtils.ProgrammingScoreUtils.Compare_ValueType_Numeric)
                     {
-                        if (!StringUtils.IsEqualOfNumberic(strStdFileTemp, strKsFileTemp))
+                        if (!StringUtils.IsEqualOfNumberic(strKsFileTemp, strStdFileTemp))
                         {
                             result = false;
                         }
                     }
                     else if (CompareValueType == CommonUtils.ProgrammingScoreUtils.Compare_ValueType_TextNoSpace)
                     {
-                        string strStdFileTempNoSpace = strStdFileTemp.Replace(" ", "");
                         string strKsFileTempNoSpace = strKsFileTemp.Replace(" ", "");
+                        string strStdFileTempNoSpace = strStdFileTemp.Replace(" ", "");
 
-                        if (!strStdFileTempNoSpace.Equals(strKsFileTempNoSpace))
+                        if (!strKsFileTempNoSpace.Equals(strStdFileTempNoSpace))
                         {
                             result = false;
                         }

@@ -220,8 +220,8 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
             #region 去掉连续且没用的0
             string findStr = ".";
             int nPos = 0;
-            int kNum;
-            string nextChar, tempStr;
+            int intPartStart;
+            string charBefore, tempStr;
             string resultStr = "";
             string strAfterTemp;
             string resultCode = srcStr;
@@ -254,25 +254,25 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                 bool bRoute = true;
                 if (nPos > 0)
                 {
-                    kNum = nPos;
+                    intPartStart = nPos;
                     strAfterTemp = "";
                     // Collects the digits just before the '.'. A letter or underscore before them
                     // marks an identifier, such as "x1.", which is copied through untouched.
-                    while (bRoute && kNum > 0)
+                    while (bRoute && intPartStart > 0)
                     {
-                        nextChar = tempStr.Substring(kNum - 1, 1);
-                        if (StringUtils.IsAlpha(nextChar) || nextChar.Equals("_"))  //一定要在数字前无字母...
+                        charBefore = tempStr.Substring(intPartStart - 1, 1);
+                        if (StringUtils.IsAlpha(charBefore) || charBefore.Equals("_"))  //一定要在数字前无字母...
                         {
                             bRoute = false;
                         }
 
-                        if (!StringUtils.IsNumberic(nextChar))
+                        if (!StringUtils.IsNumberic(charBefore))
                         {
                             break;
                         }
 
-                        strAfterTemp = nextChar + strAfterTemp;
-                        kNum--;
+                        strAfterTemp = charBefore + strAfterTemp;
+                        intPartStart--;
                     }
                     // An integer part made only of zeros shrinks to one 0. For example, "000."
                     // becomes "0.".
@@ -289,7 +289,7 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                     }
 
                     #region 确保字符串之后的0也会被连带去掉
-                    resultStr = resultStr + tempStr.Substring(0, kNum) + strAfterTemp + ".";
+                    resultStr = resultStr + tempStr.Substring(0, intPartStart) + strAfterTemp + ".";
 
                     tempStr = tempStr.Substring(nPos + 1);
                     strAfterTemp = "";
@@ -335,26 +335,26 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
             #region 识别连续0的字符
             string curChar;
             string tempStr;
-            string tempTemp;
+            string resultStr;
             int nLen = 0;
             tempStr = srcStr;
-            tempTemp = "";
+            resultStr = "";
             nLen = 0;
-            string sTempTemp = string.Empty;
+            string tokenStr = string.Empty;
             while (tempStr.Length > 0)
             {
                 curChar = tempStr.Substring(0, 1);
                 if (!StringUtils.IsAlpha(curChar) && !curChar.Equals("_") && !StringUtils.IsNumberic(curChar))  //非字母开头
                 {
-                    tempTemp += curChar;
+                    resultStr += curChar;
                     tempStr = tempStr.Substring(1);
                     continue;
                 }
 
-                sTempTemp = "";
+                tokenStr = "";
                 while ((StringUtils.IsAlpha(curChar) || curChar.Equals("_")) || StringUtils.IsNumberic(curChar))
                 {
-                    sTempTemp += curChar;
+                    tokenStr += curChar;
                     nLen++;
                     // nLen indexes from the start of tempStr, so the whole token is consumed
                     // before tempStr is cut.
@@ -368,17 +368,17 @@ namespace TALVEVEX.DorsaLin.Programming.FindParse
                     }
                 }
 
-                if (new string('0', sTempTemp.Length).Equals(sTempTemp))
+                if (new string('0', tokenStr.Length).Equals(tokenStr))
                 {
-                    sTempTemp = "0";                    //只保留一个0.
+                    tokenStr = "0";                    //只保留一个0.
                 }
-                tempTemp += sTempTemp;
+                resultStr += tokenStr;
                 tempStr = tempStr.Substring(nLen);
                 nLen = 0;
             }
             #endregion
 
-            outputCode = tempTemp;
+            outputCode = resultStr;
             return outputCode;
         }
         #endregion

@@ -113,7 +113,7 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
                 if (xn.Name.Equals(XmlScoringResource.Value, StringComparison.OrdinalIgnoreCase))
                 {
                     //判断Value是否替换模板(ValType为1时替换模板)
-                    if (xn.Attributes["ValType"] != null && xn.Attributes["ValType"].InnerText.ToString() == "1")
+                    if (xn.Attributes["ValType"] != null && xn.Attributes["ValType"].InnerText == "1")
                     {
                         // ValType "1" switches to the bracket-list expansion in FormatExpVBOfTemp
                         // in place of the increment template.
@@ -184,9 +184,9 @@ namespace TALVEVEX.DorsaLin.Programming.XmlParseOfProg
                 string strHeadOfParam = strTemFormat.Length > 0 ? strTemFormat.Substring(0, 1) : "";
                 if (("+".Equals(strHeadOfParam) || "-".Equals(strHeadOfParam)) && strTemFormat.Contains(strAutoFlag))
                 {
-                    int strAutoBeg = strTemFormat.IndexOf(strAutoFlag);
-                    string strCount = strTemFormat.Substring(strAutoBeg + strAutoFlag.Length);  //替换公式自增速度
-                    string strVar = strTemFormat.Substring(1, strAutoBeg - 1);                //替换公式中的自增变量
+                    int autoFlagIndex = strTemFormat.IndexOf(strAutoFlag);
+                    string strCount = strTemFormat.Substring(autoFlagIndex + strAutoFlag.Length);  //替换公式自增速度
+                    string strVar = strTemFormat.Substring(1, autoFlagIndex - 1);                //替换公式中的自增变量
                     if ("+".Equals(strHeadOfParam))
                     {
                         strLstResult = cppAutoAdd(strVar, strCount, strPrefix, strSuffix);
