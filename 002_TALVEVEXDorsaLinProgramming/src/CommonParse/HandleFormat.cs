@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TALVEVEX.DorsaLin.Programming.CommonUtils;
 
 namespace TALVEVEX.DorsaLin.Programming.CommonParse
 {
@@ -28,7 +29,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             bool _bIsRouteDoubleMark = true;
             int _nPoints = 0;
             int _nPoints_Secondary = 0;
-            string _DoubleMark = "@#&%!";
+            string _DoubleMark = ProgrammingScoreUtils.StrDoubleMark;
             int SeqNumber = 1;
             while (_bIsRouteDoubleMark)
             {
@@ -71,7 +72,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             _bIsRouteDoubleMark = true;
             _nPoints = 0;
             _nPoints_Secondary = 0;
-            _DoubleMark = "!%$@#";
+            _DoubleMark = ProgrammingScoreUtils.StrSingleMark;
             while (_bIsRouteDoubleMark)
             {
                 if (_StrContent.IndexOf("'", _nPoints) > -1)
@@ -180,7 +181,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             bool _bIsRouteDoubleMark = true;
             int _nPoints = 0;
             int _nPoints_Secondary = 0;
-            string _DoubleMark = "@#&%!";
+            string _DoubleMark = ProgrammingScoreUtils.StrDoubleMark;
             int SeqNumber = 1;
             while (_bIsRouteDoubleMark)
             {

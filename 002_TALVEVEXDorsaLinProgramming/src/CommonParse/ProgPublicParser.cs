@@ -60,7 +60,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             {
                 // The end marker, in any letter case as in the presence check above, is swapped for
                 // a placeholder before splitting; each piece then holds text up to one end marker.
-                string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, ProgrammingScoreUtils.StrMarkEndSplitConst).Split(new string[] { ProgrammingScoreUtils.StrMarkEndSplitConst }, StringSplitOptions.RemoveEmptyEntries);
                 List<string> ListStrAry = new List<string>();
                 for (int i = 0; i < strAry.Count(); i++)
                 {
@@ -148,7 +148,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             }
 
             string subContent = AnalyticalContent.Substring(startIndex);
-            string[] strAry = ReplaceMark(subContent, MarkStart, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strAry = ReplaceMark(subContent, MarkStart, ProgrammingScoreUtils.StrMarkEndSplitConst).Split(new string[] { ProgrammingScoreUtils.StrMarkEndSplitConst }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strAry != null && strAry.Count() > 0)
             {
@@ -159,7 +159,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 // asterisks are dropped.
                 HandleNotes(ref subContent, false);
 
-                string[] arrySubcontent = subContent.Trim().Replace("\r\n", "@#@##").Split(new string[] { "@#@##" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] arrySubcontent = subContent.Trim().Replace("\r\n", ProgrammingScoreUtils.StrParaSplitConst).Split(new string[] { ProgrammingScoreUtils.StrParaSplitConst }, StringSplitOptions.RemoveEmptyEntries);
 
                 // Only the first non-empty line after the marker is returned; an empty result
                 // gives string.Empty.
@@ -215,7 +215,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
             int flag = 0;
             // Lines are split on CRLF only; a file with bare LF line endings stays one line, and
             // comments spanning those lines are treated as one line.
-            string[] strings = Content.Trim().Replace("\r\n", "@#@##").Split(new string[] { "@#@##" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strings = Content.Trim().Replace("\r\n", ProgrammingScoreUtils.StrParaSplitConst).Split(new string[] { ProgrammingScoreUtils.StrParaSplitConst }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string str in strings)
             {
                 subCont = str;
@@ -357,7 +357,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                 string originalParaFlag = ParaFlag;
                 try
                 {
-                    string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, "@@##%").Split(new string[] { "@@##%" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strAry = ReplaceMark(AnalyticalContent, MarkEnd, ProgrammingScoreUtils.StrMarkEndSplitConst).Split(new string[] { ProgrammingScoreUtils.StrMarkEndSplitConst }, StringSplitOptions.RemoveEmptyEntries);
                     List<string> ListStrAry = new List<string>();
 
                     for (int i = 0; i < strAry.Count(); i++)
@@ -467,7 +467,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
         {
             StringBuilder sbNotes = new StringBuilder("");
             string subCont = "";
-            string[] strings = Content.Trim().Replace("\r\n", "@#@##").Split(new string[] { "@#@##" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strings = Content.Trim().Replace("\r\n", ProgrammingScoreUtils.StrParaSplitConst).Split(new string[] { ProgrammingScoreUtils.StrParaSplitConst }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string str in strings)
             {
                 subCont = str;
@@ -491,7 +491,7 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
                         if (subCont.Contains(" '"))
                         {
                             int index1 = 0;
-                            string[] strings1 = subCont.Replace(" '", "@#@##").Split(new string[] { "@#@##" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] strings1 = subCont.Replace(" '", ProgrammingScoreUtils.StrParaSplitConst).Split(new string[] { ProgrammingScoreUtils.StrParaSplitConst }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string element in strings1)
                             {
                                 // A " '" counts as a comment start only when the quotes before it
