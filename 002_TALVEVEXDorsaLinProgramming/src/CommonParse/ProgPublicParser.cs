@@ -100,10 +100,6 @@ namespace TALVEVEX.DorsaLin.Programming.CommonParse
 
                     //返回对应位置的数据。
                     sbMark.Append(ListStrAry[SEQ]);
-                    // The builder is appended to itself and the first copy is then removed, which
-                    // leaves exactly one copy of the fragment.
-                    sbMark.Append(sbMark);
-                    sbMark.Remove(0, ListStrAry[SEQ].Length);
                 }
                 // Placeholders put in by HandleStringFormat are restored from the same
                 // dictionaries that StrFormatting filled.
