@@ -43,7 +43,8 @@ namespace SYNETOR.CBT.Client
             Cef.Initialize();
             var setting = container.GetInstance<ClientSetting>();
             setting.Load();
-            if (setting.TestingEnvDetModeOption && !VerifyEnvironment(container.GetInstance<ClientPathDefine>().ReplyPath))
+            var paths = container.GetInstance<ClientPathDefine>();
+            if (setting.TestingEnvDetModeOption && !VerifyEnvironment(paths.ReplyPath))
                 return;
             var ctl = container.GetInstance<IContoller>();
             ctl.RegisterAutomationTestOnOff();
@@ -59,7 +60,6 @@ namespace SYNETOR.CBT.Client
                 return;
             }
 
-            var paths = container.GetInstance<ClientPathDefine>();
             var engine = container.GetInstance<TestEngine>();
             engine.PaperPagePath = paths.PagePath;
             engine.PaperResourcePath = paths.ResourcePath;
